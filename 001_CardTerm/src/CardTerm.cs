@@ -84,8 +84,7 @@ namespace CardTerm
                     instanca = Activator.CreateInstance(tip);
                     // The callback is wired before Execute so that messages raised during Execute
                     // reach ReceiveMessage. A handler without the OnMessageCallback field still
-                    // runs, but only its return value carries the result, and that value is
-                    // discarded here.
+                    // runs, but its result reaches no one.
                     FieldInfo? onMessageField = tip.GetField("OnMessageCallback");
                     if (onMessageField != null)
                     {
@@ -107,8 +106,6 @@ namespace CardTerm
                             komanda, iznos, dodiznos, valuta, crid1,
                             speed, print, typeTerm, this.LogFile,title1, title2, title3, title4
                         };
-                        // The return value is ignored, so a handler that reports only by returning
-                        // an Odgovor produces no event.
                         mi.Invoke(instanca, parameters);
                         return;
                     }

@@ -4,10 +4,12 @@ namespace CardTerm
 {
     /// <summary>
     /// Handler for typeTerm 1. It runs the transaction synchronously through the ps-ecr library and
-    /// returns the result.
+    /// reports the result through OnMessageCallback, also returning it.
     /// </summary>
     public class SollaRen
     {
+        public Action<Odgovor>? OnMessageCallback;
+
         public Odgovor Execute(int uuid, string ipadress, int port, string options, int komanda, long iznos, long dodiznos, uint valuta, string crid1, int speed, int print, int typeTerm, string LogFile, string title1, string title2, string title3, string title4)
         {
             try
@@ -84,6 +86,7 @@ namespace CardTerm
                 odgovor.ErrNumber = "99";
             }
 
+            OnMessageCallback?.Invoke(odgovor);
             return odgovor;
         }
 
