@@ -2425,7 +2425,7 @@ public class DocumentHelper
             0 => HorizontalAlignment.Left,
             1 => HorizontalAlignment.Center,
             2 => HorizontalAlignment.Right,
-            3 => HorizontalAlignment.Justified,
+            3 => HorizontalAlignment.Justify,
             _ => throw new ArgumentOutOfRangeException(nameof(alignment), "Nevažeća vrednost za poravnanje.")
         };
 
