@@ -73,7 +73,7 @@ namespace CardTerm
 
             return finalMessage;
         }
-        public Odgovor GenOdgovor(string response)
+        public Odgovor GenOdgovor(string response, string title1, string title2, string title3, string title4)
         {
             Odgovor odgovor = new Odgovor();
 
