@@ -16,8 +16,8 @@ term.ReceiveMessage += o =>
 {
     Console.WriteLine($"ErrNumber={o.ErrNumber} Status={o.Status} Amount={o.Amount} Crn={o.Crn} Message={o.Message}");
     if (!string.IsNullOrEmpty(o.Receipt)) Console.WriteLine("Receipt=" + o.Receipt);
-    // "01" je potvrda prijema, "20" i "25" su međustatusi; sve ostalo je konačan odgovor.
-    if (o.ErrNumber != "01" && o.ErrNumber != "20" && o.ErrNumber != "25") kraj.Set();
+    // "01" bez statusa je potvrda prijema, "20" i "25" su međustatusi; sve ostalo je konačan odgovor.
+    if (o.Status == 1 || (o.ErrNumber != "01" && o.ErrNumber != "20" && o.ErrNumber != "25")) kraj.Set();
 };
 
 int otkaziPosle = int.Parse(Arg(10, "0"));
