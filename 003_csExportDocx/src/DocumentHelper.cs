@@ -1320,6 +1320,10 @@ public class DocumentHelper
         // WriteFormattedText for multi-line input.
         text = text.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
 
+        // ParseMarkdown may itself append paragraphs (for headings and list items). The runs it
+        // returns are added to the last paragraph, looked up below.
+        var runs = ParseMarkdown(text, documentModel);
+
         var paragraph = documentModel.Sections.Last().Blocks.OfType<Paragraph>().LastOrDefault();
         if (paragraph == null)
         {
@@ -1327,10 +1331,6 @@ public class DocumentHelper
             documentModel.Sections.Last().Blocks.Add(paragraph);
             SetParagraphStyle(currentStyle.Name);
         }
-
-        // ParseMarkdown may itself append paragraphs (for headings and list items). The runs it
-        // returns are added to the paragraph looked up above.
-        var runs = ParseMarkdown(text, documentModel);
 
         foreach (var run in runs)
         {

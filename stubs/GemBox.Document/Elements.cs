@@ -90,7 +90,20 @@ public class ElementCollection<T> : IEnumerable<T> where T : Element
 public sealed class SectionCollection : ElementCollection<Section> { internal SectionCollection() : base(null) { } }
 public sealed class BlockCollection : ElementCollection<Block> { internal BlockCollection(Element owner) : base(owner) { } }
 public sealed class InlineCollection : ElementCollection<Inline> { internal InlineCollection(Element owner) : base(owner) { } }
-public sealed class HeaderFooterCollection : ElementCollection<HeaderFooter> { internal HeaderFooterCollection(Element owner) : base(owner) { } }
+public sealed class HeaderFooterCollection : ElementCollection<HeaderFooter>
+{
+    internal HeaderFooterCollection(Element owner) : base(owner) { }
+
+    // A section has one header or footer of each type: adding one replaces the one of its type,
+    // adding the one already there changes nothing.
+    public new void Add(HeaderFooter item)
+    {
+        if (Contains(item)) return;
+        var same = this.FirstOrDefault(h => h.HeaderFooterType == item.HeaderFooterType);
+        if (same != null) Remove(same);
+        base.Add(item);
+    }
+}
 
 public sealed class Section : Element
 {
