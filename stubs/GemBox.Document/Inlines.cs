@@ -70,9 +70,11 @@ public sealed class SpecialCharacter : Inline
 public sealed class Picture : Inline
 {
     // The natural size comes from the image header (PNG or JPEG), in points at 96 pixels per inch.
-    public Picture(DocumentModel document, string imagePath) : base(document)
+    public Picture(DocumentModel document, string imagePath) : this(document, File.ReadAllBytes(imagePath)) { }
+
+    internal Picture(DocumentModel document, byte[] data) : base(document)
     {
-        Data = File.ReadAllBytes(imagePath);
+        Data = data;
         var (format, width, height) = ReadHeader(Data);
         Format = format;
         Layout = new InlineLayout(new Size(width * 0.75, height * 0.75));

@@ -1,11 +1,10 @@
-// Stand-in for GemBox.Document's DOCX format, written from the callers (not implemented yet).
+// Stand-in for GemBox.Document's DOCX format, written from the callers: DocxWriter and
+// DocxReader hand the work to DocumentFormat.OpenXml.
 namespace GemBox.Document;
 
 internal static class DocxFormat
 {
-    internal static DocumentModel Load(Stream stream, LoadOptions options) =>
-        throw new NotSupportedException("Loading DOCX is not supported yet.");
+    internal static DocumentModel Load(Stream stream, LoadOptions options) => DocxReader.Load(stream);
 
-    internal static void Save(DocumentModel document, Stream stream, SaveOptions options) =>
-        throw new NotSupportedException("Saving DOCX is not supported yet.");
+    internal static void Save(DocumentModel document, Stream stream, SaveOptions options) => DocxWriter.Save(document, stream);
 }
