@@ -386,17 +386,13 @@ internal sealed class DocxWriter
         }
     };
 
+    // Word 2007's tblLook bits: first/last row 0x20/0x40, first/last column 0x80/0x100, no row/column bands 0x200/0x400.
     static W.TableLook Look(TableStyleOptions o)
     {
-        bool first = o.HasFlag(TableStyleOptions.FirstRow), last = o.HasFlag(TableStyleOptions.LastRow),
-            firstCol = o.HasFlag(TableStyleOptions.FirstColumn), lastCol = o.HasFlag(TableStyleOptions.LastColumn),
-            noH = !o.HasFlag(TableStyleOptions.BandedRows), noV = !o.HasFlag(TableStyleOptions.BandedColumns);
-        int val = (first ? 0x20 : 0) | (last ? 0x40 : 0) | (firstCol ? 0x80 : 0) | (lastCol ? 0x100 : 0) | (noH ? 0x200 : 0) | (noV ? 0x400 : 0);
-        return new W.TableLook
-        {
-            Val = val.ToString("X4"), FirstRow = first, LastRow = last, FirstColumn = firstCol, LastColumn = lastCol,
-            NoHorizontalBand = noH, NoVerticalBand = noV
-        };
+        int val = (o.HasFlag(TableStyleOptions.FirstRow) ? 0x20 : 0) | (o.HasFlag(TableStyleOptions.LastRow) ? 0x40 : 0)
+            | (o.HasFlag(TableStyleOptions.FirstColumn) ? 0x80 : 0) | (o.HasFlag(TableStyleOptions.LastColumn) ? 0x100 : 0)
+            | (o.HasFlag(TableStyleOptions.BandedRows) ? 0 : 0x200) | (o.HasFlag(TableStyleOptions.BandedColumns) ? 0 : 0x400);
+        return new W.TableLook { Val = val.ToString("X4") };
     }
 
     static IEnumerable<OpenXmlElement> BorderElements(Borders borders)
