@@ -324,6 +324,14 @@ namespace csExportDocx
                                     dr[fldName] = Convert.ToDecimal(tempNumber.Replace(".", ","));
                                 }
                             }
+                            else if (hdr.Equals("string") || hdr.Equals("text"))
+                            {
+                                dr[fldName] = rows[i];
+                            }
+                            else if (hdr.Equals("boolean") || hdr.Equals("logical"))
+                            {
+                                dr[fldName] = string.IsNullOrEmpty(rows[i]) ? DBNull.Value : (object)bool.Parse(rows[i]);
+                            }
                             else if (hdr.Equals("date"))
                             {
                                 // Blank cells and anything shorter than 7 characters after

@@ -323,7 +323,9 @@ namespace csExportDocx
                 throw new ArgumentNullException("filePath");
 
             // WriteSchema embeds the column types in the file, so reading it back with ReadXml
-            // keeps the typed columns.
+            // keeps the typed columns. A table without a name cannot be written, so it gets the
+            // default name "tabela".
+            if (string.IsNullOrEmpty(dt.TableName)) dt.TableName = "tabela";
             dt.WriteXml(filePath, XmlWriteMode.WriteSchema);
         }
 
@@ -355,8 +357,11 @@ namespace csExportDocx
             if (filePath == null)
                 throw new ArgumentNullException("filePath");
             // Reads into the existing table. Rows are added to whatever it already holds, and if
-            // the table has no columns the schema comes from the file.
-            dt.ReadXml(filePath); // Učitavanje XML-a u DataTable.
+            // the table has no columns the schema comes from the file. The file is read through a
+            // DataSet, so a table saved under another name is read as well.
+            var ds = new DataSet();
+            ds.ReadXml(filePath); // Učitavanje XML-a u DataTable.
+            dt.Merge(ds.Tables[0]);
             return this;
         }
 

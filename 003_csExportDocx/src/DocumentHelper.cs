@@ -436,10 +436,10 @@ public class DocumentHelper
         {
             foreach (Block block in section.Blocks)
             {
-                // Ako smo u sekciji i naiđemo na novi heading istog nivoa izlazimo iz petlje
+                // Ako smo u sekciji i naiđemo na novi heading istog nivoa izlazimo iz obe petlje
                 if (isInHeadingSection && block is Paragraph paragraph && paragraph.ParagraphFormat?.Style?.Name != null && string.Equals(paragraph.ParagraphFormat.Style.Name, $"Heading {nivo}", StringComparison.OrdinalIgnoreCase) && paragraph != currentHeadingParagraph)
                 {
-                    break;
+                    goto izvoz;
                 }
 
                 // Sadržaj ispod heading-a se dodaje u izvezeni dokument
@@ -474,6 +474,7 @@ public class DocumentHelper
         }
 
         // Export the extracted content to RTF format
+    izvoz:
         using (var stream = new MemoryStream())
         {
             // The RTF is written to memory and read back as text, so no file is touched.
@@ -542,10 +543,10 @@ public class DocumentHelper
         {
             foreach (Block block in section.Blocks)
             {
-                // Ako smo u sekciji i naiđemo na novi heading istog nivoa izlazimo iz petlje
+                // Ako smo u sekciji i naiđemo na novi heading istog nivoa izlazimo iz obe petlje
                 if (isInHeadingSection && block is Paragraph paragraph && paragraph.ParagraphFormat?.Style?.Name != null && string.Equals(paragraph.ParagraphFormat.Style.Name, $"Heading {nivo}", StringComparison.OrdinalIgnoreCase) && paragraph != currentHeadingParagraph)
                 {
-                    break;
+                    goto izvoz;
                 }
 
                 //Sadrzaj ispod heading-a se dodaje u izvezeni dokument
@@ -577,6 +578,7 @@ public class DocumentHelper
             }
         }
         // Export the extracted content to HTML format
+    izvoz:
         using (var stream = new MemoryStream())
         {
             // The HTML is written to memory and read back as text, so no file is touched.
@@ -1611,8 +1613,7 @@ public class DocumentHelper
                 if (buffer.Length > 0)
                 {
                     var run = new Run(documentModel, buffer.ToString());
-                    // This run is flushed without the yellow highlight, unlike the other branches.
-                    ApplyFormatting(run, isBold, isItalic, isUnderline, isStrikethrough, isRed ? "#FF0000" : null, null, isCode ? "Consolas" : null);
+                    ApplyFormatting(run, isBold, isItalic, isUnderline, isStrikethrough, isRed ? "#FF0000" : null, isYellowHighlight ? "#FFFF00" : null, isCode ? "Consolas" : null);
                     styledRuns.Add(run);
                     buffer.Clear();
                 }
@@ -2110,9 +2111,8 @@ public class DocumentHelper
         // here is added to that section.
         foreach (var section in documentModel.Sections)
         {
-            // The paragraph is built with watermarkText and then gets a second run with the same
-            // text in 50 pt light grey bold.
-            var paragraph = new Paragraph(documentModel, watermarkText)
+            // The paragraph holds one run with the text in 50 pt light grey bold.
+            var paragraph = new Paragraph(documentModel)
             {
                 ParagraphFormat = new ParagraphFormat() { Alignment = HorizontalAlignment.Center, SpaceAfter = 0, SpaceBefore = 0 }
             };

@@ -1430,9 +1430,6 @@ public class DocumentTableProxy
                 if (cell.ColumnSpan > 1)
                 {
                     description.Append($" {cellContent} (merged {cell.ColumnSpan} cells) |");
-                    // For a spanning cell, the index jumps ahead by ColumnSpan - 1 positions in
-                    // the Cells list.
-                    cellIndex += cell.ColumnSpan - 1;
                 }
                 else
                 {

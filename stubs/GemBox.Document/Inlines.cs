@@ -15,7 +15,7 @@ public sealed class Run : Inline
 {
     public Run(DocumentModel document, string text) : base(document) => Text = text ?? "";
 
-    internal string Text { get; set; }
+    public string Text { get; set; }
     public CharacterFormat CharacterFormat { get; set; } = new();
 
     internal override ElementType Type => ElementType.Run;

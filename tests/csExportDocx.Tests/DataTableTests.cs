@@ -81,6 +81,9 @@ public class DataTableTests
         var loaded = new DataTableProxy(h, new DataTable()).LoadFromXml(xml).AsDataTable();
         Assert.Equal(typeof(decimal), loaded.Columns["cena"].DataType);
         Assert.Equal("Čaj", loaded.Rows[1]["Šifra artikla"]);
+        var unnamed = h.JsonToDataTable(p.AsJson());
+        unnamed.SaveAsXml(xml);
+        Assert.Equal("Čaj", new DataTableProxy(h, new DataTable("artikli")).LoadFromXml(xml).AsDataTable().Rows[1]["Šifra artikla"]);
         File.Delete(csv); File.Delete(xml);
     }
 
@@ -101,6 +104,11 @@ public class DataTableTests
         var back = p.LoadFromTabDelimited(path, "cena:decimal", "t", isUTF8: true).AsDataTable();
         Assert.Equal(new[] { "sifra_artikla", "cena" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         Assert.Equal(new object[] { "Kafa, crna", 1.5m }, back.Rows[0].ItemArray);
+
+        File.WriteAllText(path, "id\tnaziv\taktivan\r\n1\tKafa\ttrue\r\n2\tČaj\t\r\n");
+        var typed = h.CreateDataTable().LoadFromTabDelimited(path, "id:int,naziv:string,aktivan:boolean", isUTF8: true).AsDataTable();
+        Assert.Equal(new object[] { 1, "Kafa", true }, typed.Rows[0].ItemArray);
+        Assert.Equal(new object[] { 2, "Čaj", DBNull.Value }, typed.Rows[1].ItemArray);
         File.Delete(path);
     }
 

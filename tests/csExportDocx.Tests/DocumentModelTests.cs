@@ -55,6 +55,17 @@ public class DocumentModelTests
     }
 
     [Fact]
+    public void WriteFormattedText_keeps_the_highlight_around_code()
+    {
+        var h = NewDoc();
+        h.WriteFormattedText("Početak ===žuto `kod` opet žuto=== kraj");
+
+        var runs = Paragraphs(h).Last().Inlines.OfType<Run>().ToList();
+        Assert.Equal(new[] { "žuto ", "kod", " opet žuto" },
+            runs.Where(r => r.CharacterFormat.HighlightColor == new GemBox.Document.Color(255, 255, 0)).Select(r => r.Text));
+    }
+
+    [Fact]
     public void TextMerge_and_FindAndReplace_change_the_runs()
     {
         var h = NewDoc();
@@ -197,7 +208,7 @@ public class DocumentModelTests
         var section = h.GetSectionByNumber(1);
         var header = section.HeadersFooters.Single(hf => hf.HeaderFooterType == HeaderFooterType.HeaderDefault);
         var footer = section.HeadersFooters.Single(hf => hf.HeaderFooterType == HeaderFooterType.FooterDefault);
-        Assert.Equal(new[] { "Zaglavlje", "NACRTNACRT" }, header.Blocks.Cast<Paragraph>().Select(Text));
+        Assert.Equal(new[] { "Zaglavlje", "NACRT" }, header.Blocks.Cast<Paragraph>().Select(Text));
         Assert.Equal(50, ((Paragraph)header.Blocks[1]).Inlines.OfType<Run>().Last().CharacterFormat.Size);
         var pageNumber = (Paragraph)footer.Blocks[1];
         Assert.Equal("Podnožje", Text((Paragraph)footer.Blocks[0]));

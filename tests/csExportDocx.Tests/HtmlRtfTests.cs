@@ -95,4 +95,17 @@ public class HtmlRtfTests
         Assert.DoesNotContain("1<", html);
         Assert.DoesNotContain("3<", html);
     }
+
+    [Fact]
+    public void ExportHeadingContent_StopsAtTheNextChapterInALaterSection()
+    {
+        var helper = DocumentHelper.CreateDocumentModel();
+        helper.AddHeading("Prvo").AddTextToNewParagraph("Tekst prvog poglavlja.").AddNewSection();
+        helper.AddHeading("Drugo").AddNewSection().AddTextToNewParagraph("Tekst u trećoj sekciji, drugo poglavlje.");
+
+        var html = helper.ExportHeadingContentToHtml(1);
+        Assert.Contains("Tekst prvog poglavlja.", html);
+        Assert.DoesNotContain("drugo poglavlje", html);
+        Assert.DoesNotContain("drugo poglavlje", helper.ExportHeadingContentToRtf(1));
+    }
 }

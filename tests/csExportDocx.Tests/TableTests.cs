@@ -20,6 +20,8 @@ public class TableTests
 
         var nl = Environment.NewLine;
         Assert.Equal($"Row 1: | Naziv | Iznos |{nl}Row 2: | it's (merged 2 cells) |{nl}Row 3: | a | Cell 2 |{nl}", p.GetTableDescription());
+        var total = h.CreateTableFromDescription("| Total (merged 2 cells) | 3.50 |");
+        Assert.Equal($"Row 1: | Total (merged 2 cells) | 3.50 |{nl}", total.GetTableDescription());
         var format = p.GetTable().TableFormat;
         Assert.Equal(("VfpGridTable4Accent3", TableStyleOptions.None, new TableWidth(90, TableWidthUnit.Percentage)),
             (format.Style.Name, format.StyleOptions, format.PreferredWidth));
