@@ -50,6 +50,20 @@ public class HtmlRtfTests
     }
 
     [Fact]
+    public void InsertMarkdownAsHtml_AppliesTheCssFileRules()
+    {
+        string css = Path.GetTempFileName();
+        File.WriteAllText(css, "/* boje */ strong { color: #FF0000; }\np, .x { font-style: italic; }");
+        var helper = DocumentHelper.CreateDocumentModel();
+        helper.InsertMarkdownAsHtml("Tekst **crveno**.", css);
+        File.Delete(css);
+
+        var runs = helper.GetDocument().Sections[0].Blocks.OfType<Paragraph>().Single().Inlines.OfType<Run>().ToList();
+        Assert.All(runs, r => Assert.True(r.CharacterFormat.Italic));
+        Assert.Equal("crveno", Text(runs.Where(r => r.CharacterFormat.FontColor == new Color(255, 0, 0))));
+    }
+
+    [Fact]
     public void AddHtmlToNewParagraph_GivesCurrentStyleAndKeepsAlignmentBreaksAndLinks()
     {
         var helper = DocumentHelper.CreateDocumentModel().SetCurrentStyleByName("Citat", true);

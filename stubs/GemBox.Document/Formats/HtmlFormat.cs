@@ -1,7 +1,8 @@
 // Stand-in for GemBox.Document's HTML format, written from the callers. Loading parses the HTML
 // with HtmlAgilityPack into one section: h1-h6 become "Heading N" paragraphs, list items list
 // paragraphs, tables tables (th cells bold), pre/code text a monospace font, br a "\n" in the run;
-// b/i/u/s tags and inline CSS give the run formatting. Saving writes the body blocks of every
+// b/i/u/s tags, the rules of <style> elements (element, .class and comma lists of them) and
+// inline CSS give the run formatting. Saving writes the body blocks of every
 // section: paragraphs (headings as h1-h6, list items as li), runs with their set formatting as
 // inline CSS, hyperlinks, pictures as data URIs and tables.
 using System.Globalization;
@@ -30,6 +31,9 @@ internal static class HtmlFormat
         var section = new Section(document);
         document.Sections.Add(section);
         var reader = new Reader(document);
+        foreach (var style in htmlDocument.DocumentNode.Descendants("style"))
+            foreach (Match rule in Regex.Matches(Regex.Replace(style.InnerText, @"/\*.*?\*/", "", RegexOptions.Singleline), @"([^{}]+)\{([^{}]*)\}"))
+                reader.Rules.Add((rule.Groups[1].Value.Split(',').Select(x => x.Trim().ToLowerInvariant()).ToHashSet(), rule.Groups[2].Value));
         reader.Walk(htmlDocument.DocumentNode, new CharacterFormat(), new Context(section.Blocks, null, -1, null, false));
         reader.Close();
         return document;
@@ -43,6 +47,8 @@ internal static class HtmlFormat
         static readonly HashSet<string> BlockNames = ["html", "body", "div", "p", "li", "pre", "blockquote", "section", "article",
             "header", "footer", "main", "nav", "dt", "dd", "address", "figure", "hr", "ul", "ol", "h1", "h2", "h3", "h4", "h5", "h6"];
         Paragraph open;
+        // Style element rules in document order: selectors and their declarations.
+        internal readonly List<(HashSet<string> Selectors, string Declarations)> Rules = [];
 
         internal void Walk(HtmlNode node, CharacterFormat format, Context context)
         {
@@ -53,7 +59,9 @@ internal static class HtmlFormat
             }
             string name = node.Name;
             if (name is "head" or "style" or "script" or "title" or "#comment") return;
-            format = Css(format, node.GetAttributeValue("style", ""), ref context);
+            var selectors = node.GetAttributeValue("class", "").ToLowerInvariant().Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(c => "." + c).Append(name);
+            string rules = string.Concat(Rules.Where(r => selectors.Any(r.Selectors.Contains)).Select(r => r.Declarations + ";"));
+            format = Css(format, rules + node.GetAttributeValue("style", ""), ref context);
             switch (name)
             {
                 case "br":
