@@ -100,14 +100,14 @@ namespace CardTerm
                         {
                             byte currentByte = buffer[i];
 
-                            // ACK and NAK are taken out of the byte stream wherever they occur and
-                            // never reach the frame buffer.
-                            if (currentByte == ACK)
+                            // ACK and NAK count only between frames; inside a frame, its LRC
+                            // included, they are frame bytes.
+                            if (currentByte == ACK && receiveBuffer.Count == 0)
                             {
                                 if (Log) File.AppendAllText(LogFile, $"{DateTime.Now} < RX: ACK\n");
                                 OnMessageCallback?.Invoke(new Odgovor() { Message = "Potvrđen prijem", ErrNumber = "01" });
                             }
-                            else if (currentByte == NAK)
+                            else if (currentByte == NAK && receiveBuffer.Count == 0)
                             {
                                 if (Log) File.AppendAllText(LogFile, $"{DateTime.Now} < RX: NACK\n");
                                 acktry++;
@@ -120,8 +120,9 @@ namespace CardTerm
                             }
                             else
                             {
-                                // Intermediate byte, accumulate
+                                // Intermediate byte, accumulate; a frame is parsed as soon as it is complete
                                 receiveBuffer.Add(currentByte);
+                                ParseMessages();
                             }
                         }
 

@@ -111,6 +111,27 @@ public class IngenicoTests
         }
     }
 
+    // A frame whose LRC is the ACK byte is still one frame, not an ACK.
+    [Fact]
+    public void SendTCP_FrameWithAckByteAsLrc()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        string body = Enumerable.Range('A', 26).Select(c => "ODGOVOR" + (char)c)
+            .First(b => b.Aggregate((byte)0x03, (lrc, c) => (byte)(lrc ^ c)) == 0x06);
+        var tcp = new SendTCP();
+        tcp.OnMessageCallback += got.Add;
+        tcp.Send2Pos([0x02], "127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, 0, "", "");
+        using var terminal = listener.AcceptTcpClient();
+        terminal.GetStream().Write([0x06, 0x02, .. System.Text.Encoding.ASCII.GetBytes(body), 0x03, 0x06]);
+
+        Assert.Equal("01", Next().ErrNumber);
+        Odgovor frame = Next();
+        Assert.Equal(("00", body), (frame.ErrNumber, frame.Message));
+        tcp.Dispose();
+        listener.Stop();
+    }
+
     [Fact]
     public void CardTerm_ErrorAnswers()
     {
