@@ -64,18 +64,16 @@ namespace CardTerm
             this.LogFile = logfile;
 
             // Types 2, 3 and 4 all go to Ingenico, which picks the concrete protocol from the same
-            // typeTerm. Any other value leaves nazivKlase unset and ends in error 96.
+            // typeTerm. Any other value clears nazivKlase and ends in error 96.
             switch (this.typeTerm)
             {
                 case 1: nazivKlase = "CardTerm.SollaRen"; break;
                 case 2:
                 case 3:
                 case 4: nazivKlase = "CardTerm.Ingenico"; break;
-                default: break;
+                default: nazivKlase = ""; break;
             }
 
-            // nazivKlase is a field, so a second call with an unknown typeTerm reuses the class
-            // name from the previous call instead of reporting 96.
             if (!string.IsNullOrEmpty(nazivKlase))
             {
                 tip = Type.GetType(nazivKlase);
@@ -106,7 +104,16 @@ namespace CardTerm
                             komanda, iznos, dodiznos, valuta, crid1,
                             speed, print, typeTerm, this.LogFile,title1, title2, title3, title4
                         };
-                        mi.Invoke(instanca, parameters);
+                        try
+                        {
+                            mi.Invoke(instanca, parameters);
+                        }
+                        catch (TargetInvocationException ex)
+                        {
+                            Odgovor o = new Odgovor();
+                            o.ErrNumber = "99"; o.Message = ex.InnerException?.Message ?? ex.Message;
+                            this.OnMessage(o);
+                        }
                         return;
                     }
                     else

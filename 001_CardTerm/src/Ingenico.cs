@@ -26,8 +26,8 @@ namespace CardTerm
 
         public void Execute(int uuid, string ipadress, int port, string options, int komanda, long iznos, long dodiznos, uint valuta, string crid1, int speed, int print, int typeTerm, string LogFile, string title1, string title2, string title3, string title4)
         {
-            // Parsed only to reject a non-numeric crid1 early. That throws, and the exception is
-            // not turned into an Odgovor, so it surfaces to the caller.
+            // Parsed only to reject a non-numeric crid1 early. That throws, and CardTerm reports
+            // the exception as error 99.
             long crid = long.Parse(crid1);
 
             this.Title1 = title1;

@@ -10,8 +10,8 @@ namespace CardTerm;
 public static class JsonSlip
 {
     /// <summary>
-    /// Each {NAME} placeholder is replaced with plain text. Values are not JSON-escaped, so a quote
-    /// or backslash in any field produces invalid JSON.
+    /// Each {NAME} placeholder is replaced with plain text; a quote or backslash in a value is
+    /// escaped for JSON.
     /// </summary>
     private const string SingleCopyTemplate = @"
 {
@@ -134,36 +134,38 @@ public static class JsonSlip
         // A JSON array of two copies, merchant first; they differ only in COPY_LABEL.
         return $"[\n{merchant},\n{customer}\n]";
 
+        string Json(string value) => value?.Replace("\\", "\\\\").Replace("\"", "\\\"") ?? "";
+
         // Placeholders are replaced in this order. A value containing a later placeholder such as
         // "{EXP}" would itself be replaced.
         string Build(string copyLabel) =>
             SingleCopyTemplate
-                .Replace("{TITLE1}", title1)
-                .Replace("{TITLE2}", title2)
-                .Replace("{TITLE3}", title3)
-                .Replace("{TITLE4}", title4)
+                .Replace("{TITLE1}", Json(title1))
+                .Replace("{TITLE2}", Json(title2))
+                .Replace("{TITLE3}", Json(title3))
+                .Replace("{TITLE4}", Json(title4))
                 .Replace("{DATE}", date)
                 .Replace("{TIME}", time)
-                .Replace("{TID}", tid)
-                .Replace("{MID}", mid)
-                .Replace("{TRANSACTION}", transaction)
-                .Replace("{AID}", aid)
-                .Replace("{CARDTYPE}", cardType)
-                .Replace("{CARDNUMBER}", cardNumber)
-                .Replace("{BATCH}", batch)
-                .Replace("{INV}", inv)
-                .Replace("{RRN}", rrn)
-                .Replace("{RC}", rc)
-                .Replace("{AUTH}", auth)
-                .Replace("{STAN}", stan)
+                .Replace("{TID}", Json(tid))
+                .Replace("{MID}", Json(mid))
+                .Replace("{TRANSACTION}", Json(transaction))
+                .Replace("{AID}", Json(aid))
+                .Replace("{CARDTYPE}", Json(cardType))
+                .Replace("{CARDNUMBER}", Json(cardNumber))
+                .Replace("{BATCH}", Json(batch))
+                .Replace("{INV}", Json(inv))
+                .Replace("{RRN}", Json(rrn))
+                .Replace("{RC}", Json(rc))
+                .Replace("{AUTH}", Json(auth))
+                .Replace("{STAN}", Json(stan))
                 .Replace("{AMOUNT}", amountStr)
-                .Replace("{SIGNATURE}", signature)
-                .Replace("{STATUS}", status)
-                .Replace("{APN}", apn)
-                .Replace("{CRYPTO}", crypto)
-                .Replace("{TVR}", tvr)
-                .Replace("{CVMR}", cvmr)
-                .Replace("{EXP}", exp)
+                .Replace("{SIGNATURE}", Json(signature))
+                .Replace("{STATUS}", Json(status))
+                .Replace("{APN}", Json(apn))
+                .Replace("{CRYPTO}", Json(crypto))
+                .Replace("{TVR}", Json(tvr))
+                .Replace("{CVMR}", Json(cvmr))
+                .Replace("{EXP}", Json(exp))
                 .Replace("{COPY_LABEL}", copyLabel);
     }
 

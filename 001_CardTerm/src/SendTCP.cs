@@ -43,6 +43,7 @@ namespace CardTerm
                     this.LogFile = LogFile;
                     Log = true;
                 }
+                acktry = 0;
                 _client = new TcpClient();
                 _client.Connect(ipadress, port);
                 _stream = _client.GetStream();
@@ -80,8 +81,8 @@ namespace CardTerm
         }
         private async Task ListenForResponses(CancellationToken token)
         {
-            // After an exception the outer loop retries reading, so a broken stream keeps raising
-            // 99 until the token is cancelled.
+            // After an exception the outer loop retries reading while the client is connected; a
+            // lost connection ends the listener.
             while (!token.IsCancellationRequested)
             {
                 byte[] buffer = new byte[1024];
@@ -111,8 +112,7 @@ namespace CardTerm
                             {
                                 if (Log) File.AppendAllText(LogFile, $"{DateTime.Now} < RX: NACK\n");
                                 acktry++;
-                                // acktry is never reset, so after three NAKs on this instance
-                                // every further NAK raises another rejection.
+                                // acktry counts the NAKs of this transaction; Send2Pos resets it.
                                 if (acktry > 2)
                                 {
                                     OnMessageCallback?.Invoke(new Odgovor() { Message = "Odbijen zahtev", ErrNumber = "99" });
@@ -130,10 +130,13 @@ namespace CardTerm
                         // completed on a later pass.
                         ParseMessages();
                     }
+                    return;
                 }
                 catch (Exception ex)
                 {
-                    OnMessageCallback?.Invoke(new Odgovor() { Message = ex.Message, ErrNumber = "99" });
+                    // A read broken by Disconnect is an ordinary shutdown, not an error.
+                    if (!token.IsCancellationRequested)
+                        OnMessageCallback?.Invoke(new Odgovor() { Message = ex.Message, ErrNumber = "99" });
                 }
 
             }

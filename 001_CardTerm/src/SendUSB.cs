@@ -8,7 +8,8 @@ using RJCP.IO.Ports;
 namespace CardTerm
 {
     /// <summary>
-    /// Serial link to the terminal; each DataReceived event handles at most one ACK, NAK or frame.
+    /// Serial link to the terminal; each DataReceived event handles at most one frame, with any ACK
+    /// or NAK that comes before it.
     /// </summary>
     public class SendUSB : IDisposable, IComm
     {
@@ -35,6 +36,7 @@ namespace CardTerm
                     this.LogFile = LogFile;
                     Log = true;
                 }
+                acktry = 0;
 
                 Parity parity = Parity.None;
                 StopBits stop = StopBits.One;
@@ -96,8 +98,8 @@ namespace CardTerm
             try { 
                 List<byte> message = new List<byte>();
                 int rb;
-                // Bytes before STX are skipped, but an ACK or NAK found first ends this event
-                // without reading any frame.
+                // Bytes before STX are skipped; an ACK or NAK ends this event only when no more
+                // bytes are waiting.
                 do
                 {
                     rb = _port.ReadByte();
@@ -105,7 +107,7 @@ namespace CardTerm
                     {
                         if (Log) System.IO.File.AppendAllText(LogFile, $"{DateTime.Now} < RX: ACK\n");
                         OnMessageCallback?.Invoke(new Odgovor() { Message = "Potvrđen prijem", ErrNumber = "01" });
-                        return;
+                        if (_port.BytesToRead == 0) return;
                     }
                     else if (rb == NAK)
                     {
@@ -115,7 +117,7 @@ namespace CardTerm
                         {
                             OnMessageCallback?.Invoke(new Odgovor() { Message = "Odbijen zahtev", ErrNumber = "99" });
                         }
-                        return;
+                        if (_port.BytesToRead == 0) return;
                     }
                     else if (rb == -1)
                         return;

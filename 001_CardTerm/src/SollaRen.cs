@@ -12,11 +12,13 @@ namespace CardTerm
 
         public Odgovor Execute(int uuid, string ipadress, int port, string options, int komanda, long iznos, long dodiznos, uint valuta, string crid1, int speed, int print, int typeTerm, string LogFile, string title1, string title2, string title3, string title4)
         {
+            odgovor = new Odgovor();
+            PSECRConnectorCs? connector = null;
             try
             {
-                // A non-numeric or empty crid1 throws here and is reported as error 99, for every
-                // command, even those that do not use crid.
-                long crid = long.Parse(crid1);
+                // Only a void (komanda 3) uses crid; for the other commands an empty crid1 gives 0.
+                // A non-numeric crid1 throws here and is reported as error 99.
+                long crid = komanda != 3 && string.IsNullOrEmpty(crid1) ? 0 : long.Parse(crid1);
 
                 PSECRConfigCs config;
 
@@ -28,7 +30,7 @@ namespace CardTerm
                     config = new PSECRConfigCs(uuid, ipadress, port, 1);
 
 
-                PSECRConnectorCs connector = new PSECRConnectorCs(config);
+                connector = new PSECRConnectorCs(config);
                 PosModuleCs posModule = new PosModuleCs(connector);
 
                 BaseRequestCs request = this.createRequest(komanda, iznos, dodiznos, valuta, crid);
@@ -62,11 +64,11 @@ namespace CardTerm
                         System.Threading.Thread.Sleep(1000);
                         timeOut--;
 
-                        // On timeout whatever the listener holds so far is returned, which may be
-                        // an unfinished result.
+                        // On timeout the listener's unfinished result is returned as error 99.
                         if (timeOut <= 0)
                         {
                             odgovor = transactionResponseListner.GetOdgovor();
+                            odgovor.ErrNumber = "99"; odgovor.Message = "POS nije odgovorio na vreme";
                             break;
                         }
                     }
@@ -76,12 +78,12 @@ namespace CardTerm
                     odgovor.Message = "Nije uspela konekcija na POS";
                     odgovor.ErrNumber = rezultat.ToString();
                 }
-                // Skipped when an exception is thrown above, so the connection is not closed on
-                // that path.
+                // When an exception is thrown above, the catch closes the connection.
                 connector.close();
             }
             catch (Exception ex)
             {
+                connector?.close();
                 odgovor.Message = ex.Message;
                 odgovor.ErrNumber = "99";
             }
@@ -139,9 +141,8 @@ namespace CardTerm
         }
 
         /// <summary>
-        /// Static, so one Odgovor is shared by all instances and calls. Fields not set on a path
-        /// keep values from an earlier transaction.
+        /// The result of the current call; Execute starts each call with a new one.
         /// </summary>
-        private static Odgovor odgovor = new Odgovor();
+        private Odgovor odgovor = new Odgovor();
     }
 }

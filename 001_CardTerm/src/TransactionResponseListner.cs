@@ -101,6 +101,7 @@ internal class TransactionResponseListner : psecrlibrary.ResponseCallbackCs
     {
         _rezultat.Message = message;
         _rezultat.ErrNumber = resultType.ToString(); ;
+        txnDone = true;
     }
 
     /// <summary>

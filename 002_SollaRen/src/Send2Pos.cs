@@ -12,21 +12,23 @@ namespace SollaRen
     public class Send2Pos
     {
         /// <summary>
-        /// Static, so it is shared by every instance and call; on the failure paths only Message
-        /// and ErrNumber are overwritten, and other fields keep values from an earlier call.
+        /// The result of the current call; Execute starts each call with a new one.
         /// </summary>
-        private static Odgovor odgovor = new Odgovor();
+        private Odgovor odgovor = new Odgovor();
 
         public Send2Pos()
         {
         }
         public Odgovor Execute(int uuid, string ipadress, int port, int komanda, long iznos, long dodiznos, uint valuta, string crid1, int speed)
         {
+            odgovor = new Odgovor();
+            PSECRConnectorCs connector = null;
             try
             {
-                // Throws on a null or non-numeric crid1, which the catch below reports as error
-                // "99" even for commands that never use the reference.
-                long crid = Int64.Parse(crid1);
+                // Only a void (komanda 3) uses the reference; for the other commands a null or
+                // empty crid1 gives 0. A non-numeric crid1 throws, which the catch below reports
+                // as error "99".
+                long crid = komanda != 3 && string.IsNullOrEmpty(crid1) ? 0 : Int64.Parse(crid1);
                 PSECRConfigCs psconfig;
                 // Throws on a null ipadress; an empty or blank one selects the serial port, with
                 // port taken as the COM number (port 3 gives "COM3") and speed as the baud rate.
@@ -38,7 +40,7 @@ namespace SollaRen
                 {
                     psconfig = new PSECRConfigCs(uuid, ipadress, port, 1);
                 }
-                PSECRConnectorCs connector = new PSECRConnectorCs(psconfig);
+                connector = new PSECRConnectorCs(psconfig);
                 PosModuleCs posModule = new PosModuleCs(connector);
                 BaseRequestCs request = createRequest(komanda, iznos, dodiznos, valuta, crid);
                 TLVContainerCs container = request.encode();
@@ -59,19 +61,18 @@ namespace SollaRen
                         }
                         if (listner.isTxnDone())
                         {
-                            // Replaces the shared result with the listener's own object, so a
-                            // later failed call writes its error into this same instance.
                             odgovor = listner.GetOdgovor();
                             break;
                         }
                         System.Threading.Thread.Sleep(1000);
-                        // If the countdown reaches zero before onComplete fires, the loop still
-                        // returns the listener's result, which then keeps its defaults or whatever
-                        // onInternalError wrote.
+                        // If the countdown reaches zero before onComplete fires, the listener's
+                        // unfinished result is returned as error "99".
                         extendTo--;
                         if (extendTo <= 0)
                         {
                             odgovor = listner.GetOdgovor();
+                            odgovor.ErrNumber = "99";
+                            odgovor.Message = "POS nije odgovorio na vreme";
                             break;
                         }
                     }
@@ -82,12 +83,12 @@ namespace SollaRen
                     odgovor.Message = "Nije uspela konekcija na POS";
                     odgovor.ErrNumber = resCode.ToString();    
                 }
-                // Not reached when anything above throws, so an exception leaves the connector
-                // open.
+                // Not reached when anything above throws; the catch then closes the connector.
                 connector.close();
             }
             catch (Exception ex)
             {
+                connector?.close();
                 odgovor.Message = ex.Message;
                 odgovor.ErrNumber = "99";
             }
@@ -328,6 +329,7 @@ namespace SollaRen
         {
             _rezultat.Message = message;
             _rezultat.ErrNumber = resultType.ToString();
+            txnDone = true;
         }
 
         /// <summary>

@@ -44,6 +44,8 @@ namespace RJCP.IO.Ports
 
         public void Open() => port.Open();
 
+        public int BytesToRead => port.BytesToRead;
+
         public void DiscardInBuffer() => port.DiscardInBuffer();
 
         public void DiscardOutBuffer() => port.DiscardOutBuffer();

@@ -1,5 +1,6 @@
 // Stand-in for the SollaRen card terminal: serves psecrlibrary requests on 127.0.0.1:PORT or on a
-// serial device path, answering each with one timer update and then the transaction's result.
+// serial device path, answering each with one timer update and then, after waitSeconds, the
+// transaction's result.
 namespace SollaRenTerminal
 {
     using System;
@@ -25,9 +26,10 @@ namespace SollaRenTerminal
 
         /// <summary>
         /// Opens the listener (host:port) or the serial device (any other argument) at once, then
-        /// serves on a background thread, which is returned.
+        /// serves on a background thread, which is returned. Each timer update asks for extendTo
+        /// seconds.
         /// </summary>
-        public static Thread Start(string where)
+        public static Thread Start(string where, int extendTo = 30, int waitSeconds = 0)
         {
             Action serve;
             if (!where.StartsWith("/") && where.Contains(':'))
@@ -39,14 +41,14 @@ namespace SollaRenTerminal
                 {
                     while (true)
                         using (TcpClient client = listener.AcceptTcpClient())
-                            Serve(client.GetStream());
+                            Serve(client.GetStream(), extendTo, waitSeconds);
                 };
             }
             else
             {
                 var port = new SerialPort(where);
                 port.Open();
-                serve = () => Serve(port.BaseStream);
+                serve = () => Serve(port.BaseStream, extendTo, waitSeconds);
             }
             var thread = new Thread(() => serve()) { IsBackground = true };
             thread.Start();
@@ -54,7 +56,7 @@ namespace SollaRenTerminal
         }
 
         /// <summary>Answers requests on the stream until the peer closes it.</summary>
-        private static void Serve(Stream stream)
+        private static void Serve(Stream stream, int extendTo, int waitSeconds)
         {
             try
             {
@@ -74,8 +76,9 @@ namespace SollaRenTerminal
                         Put(answer, Message, "Neispravan zahtev: " + ex.Message);
                     }
                     var timer = new TLVContainerCs();
-                    Put(timer, EcrFrame.TagTimer, 30);
+                    Put(timer, EcrFrame.TagTimer, extendTo);
                     EcrFrame.write(stream, timer);
+                    Thread.Sleep(waitSeconds * 1000);
                     EcrFrame.write(stream, answer);
                 }
             }

@@ -132,6 +132,26 @@ public class IngenicoTests
         listener.Stop();
     }
 
+    // A connection reset ends the listener instead of leaving it spinning on the dead client.
+    [Fact]
+    public void SendTCP_ConnectionResetEndsTheListener()
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var tcp = new SendTCP();
+        tcp.OnMessageCallback += got.Add;
+        tcp.Send2Pos([0x02], "127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, 0, "", "");
+        var terminal = listener.AcceptSocket();
+        terminal.LingerState = new System.Net.Sockets.LingerOption(true, 0);
+        terminal.Close();
+
+        Assert.Equal("99", Next().ErrNumber);
+        var listen = (Task)typeof(SendTCP).GetField("_listenTask", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(tcp)!;
+        Assert.True(listen.Wait(2000), "listener se vrti");
+        tcp.Dispose();
+        listener.Stop();
+    }
+
     [Fact]
     public void CardTerm_ErrorAnswers()
     {
@@ -145,5 +165,9 @@ public class IngenicoTests
         Odgovor refused = Next();
         Assert.Equal("99", refused.ErrNumber);
         Assert.Contains("refused", refused.Message, StringComparison.OrdinalIgnoreCase);
+
+        // A handler's exception reaches the register as error 99, not as an exception.
+        ct.Send2Pos(2, 1, "127.0.0.1", 47399, "", 1, 100, 0, 941, "x", 9600, 0, "", "", "", "", "");
+        Assert.Equal("99", Next().ErrNumber);
     }
 }

@@ -36,17 +36,30 @@ public class Send2PosTests
     }
 
     [Fact]
-    public void NonNumericCridGives99()
+    public void NonNumericCridGives99_EmptyCridIsNotNeededForBalance()
     {
         Odgovor o = new Send2Pos().Execute(1, "127.0.0.1", 47100, 1, 100, 0, 941, "12a", 9600);
         Assert.Equal("99", o.ErrNumber);
+        Assert.Equal("00", new Send2Pos().Execute(1, "127.0.0.1", 47100, 5, 0, 0, 941, "", 9600).ErrNumber);
     }
 
+    // The failed call after a sale keeps nothing of the sale, and the sale's result stays as it was.
     [Fact]
     public void NoTerminalGivesConnectionError()
     {
+        Odgovor prodaja = new Send2Pos().Execute(1, "127.0.0.1", 47100, 1, 100, 0, 941, "0", 9600);
         Odgovor o = new Send2Pos().Execute(1, "127.0.0.1", 47199, 1, 100, 0, 941, "0", 9600);
         Assert.Equal("1", o.ErrNumber);
         Assert.Equal("Nije uspela konekcija na POS", o.Message);
+        Assert.Equal(("", "0"), (o.Receipt, o.Amount));
+        Assert.Equal("00", prodaja.ErrNumber);
+    }
+
+    [Fact]
+    public void TerminalSilentPastTheExtensionGivesError99()
+    {
+        Terminal.Start("127.0.0.1:47101", 1, 5);
+        Odgovor o = new Send2Pos().Execute(1, "127.0.0.1", 47101, 1, 100, 0, 941, "0", 9600);
+        Assert.Equal(("99", "POS nije odgovorio na vreme"), (o.ErrNumber, o.Message));
     }
 }
