@@ -44,9 +44,9 @@ public class DocumentHelper
     /// sa kojim će <see cref="DocumentHelper"/> raditi.</param>
     public DocumentHelper(DocumentModel model)
     {
-        // activeSection is not set by this constructor. Call SetActiveSection before any method
-        // that reads activeSection, such as AddHeader, SetMargins or ApplyStyleToCurrentParagraph.
         documentModel = model;
+        // As after Load, the active section is the last section of the model.
+        activeSection = model.Sections.LastOrDefault();
         // GetOrAdd guarantees the Normal style exists, so the current style is never null after
         // construction.
         var normalStyle = (ParagraphStyle)model.Styles.GetOrAdd(StyleTemplateType.Normal);
@@ -836,7 +836,7 @@ public class DocumentHelper
                     }
 
                     // Generate prefix for current heading based on hierarchical numbering.
-                    string prefix = string.Join(".", counters.Where(kvp => kvp.Key <= nivo).Select(kvp => kvp.Value)) + ".";
+                    string prefix = string.Join(".", counters.Where(kvp => kvp.Key <= nivo).OrderBy(kvp => kvp.Key).Select(kvp => kvp.Value)) + ".";
 
                     // Insert generated prefix at the beginning of the heading text.
                     paragraph.Content.Start.LoadText(prefix + " ");
@@ -1053,9 +1053,9 @@ public class DocumentHelper
                 {
                     foreach (var inline in tempParagraph.Inlines)
                     {
-                        // Inlines are cloned because each one still belongs to the temporary
+                        // Inlines are imported because each one still belongs to the temporary
                         // document.
-                        paragraph.Inlines.Add(inline.Clone(true));
+                        paragraph.Inlines.Add(documentModel.Import(inline, true));
                     }
                 }
             }
@@ -2044,12 +2044,13 @@ public class DocumentHelper
     public DocumentHelper AddHeader(string headerText)
     {
         if (documentModel == null) throw new InvalidOperationException("Dokument model nije inicijalizovan.");
-        // A new default header is added each time, without checking for one already in the
-        // section.
-        var header = new HeaderFooter(documentModel, HeaderFooterType.HeaderDefault);
+        // An existing default header is reused, so repeated calls stack paragraphs in one header.
+        var header = activeSection.HeadersFooters.FirstOrDefault(hf => hf.HeaderFooterType == HeaderFooterType.HeaderDefault)
+                     ?? new HeaderFooter(documentModel, HeaderFooterType.HeaderDefault);
         var paragraph = new Paragraph(documentModel, headerText);
         header.Blocks.Add(paragraph);
-        activeSection.HeadersFooters.Add(header);
+        if (!activeSection.HeadersFooters.Contains(header))
+            activeSection.HeadersFooters.Add(header);
         return this;
     }
 
@@ -2132,7 +2133,8 @@ public class DocumentHelper
             HeaderFooter header = section.HeadersFooters.FirstOrDefault(hf => hf.HeaderFooterType == HeaderFooterType.HeaderDefault)
                          ?? new HeaderFooter(documentModel, HeaderFooterType.HeaderDefault);
             header.Blocks.Add(paragraph);
-            section.HeadersFooters.Add(header);
+            if (!section.HeadersFooters.Contains(header))
+                section.HeadersFooters.Add(header);
         }
 
         return this;
@@ -2606,7 +2608,7 @@ public class DocumentHelper
     {
         if (documentModel == null) throw new InvalidOperationException("Dokument model nije inicijalizovan.");
 
-        // The clone gets its own helper, whose active section is not set.
+        // The clone gets its own helper, whose active section is the clone's last section.
         var clonedModel = documentModel.Clone(cloneDescendants);
         var patternDocument = new DocumentHelper(clonedModel);
         return patternDocument;

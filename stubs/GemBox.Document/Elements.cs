@@ -45,6 +45,9 @@ public class ElementCollection<T> : IEnumerable<T> where T : Element
     public void Insert(int index, T item)
     {
         ArgumentNullException.ThrowIfNull(item);
+        // As in GemBox, an element of another document has to be imported first.
+        if (owner != null && item.Document != owner.Document)
+            throw new InvalidOperationException("The element belongs to another document; use DocumentModel.Import.");
         items.Insert(index, item);
         item.Parent = owner;
         item.Collection = this;
@@ -94,13 +97,12 @@ public sealed class HeaderFooterCollection : ElementCollection<HeaderFooter>
 {
     internal HeaderFooterCollection(Element owner) : base(owner) { }
 
-    // A section has one header or footer of each type: adding one replaces the one of its type,
-    // adding the one already there changes nothing.
+    // A section has one header or footer of each type: as in GemBox, adding a second one (or the
+    // one already there) throws.
     public new void Add(HeaderFooter item)
     {
-        if (Contains(item)) return;
-        var same = this.FirstOrDefault(h => h.HeaderFooterType == item.HeaderFooterType);
-        if (same != null) Remove(same);
+        if (this.Any(h => h.HeaderFooterType == item.HeaderFooterType))
+            throw new InvalidOperationException($"The section already has a {item.HeaderFooterType} header or footer.");
         base.Add(item);
     }
 }

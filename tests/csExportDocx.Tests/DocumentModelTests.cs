@@ -123,6 +123,7 @@ public class DocumentModelTests
         Assert.NotSame(h.GetDocument().Styles["Heading 1"], copy.GetDocument().Styles["Heading 1"]);
         Assert.Equal("A", h.GetHeadingByNumber(1));
         Assert.Throws<ArgumentException>(() => h.CopyChaptersToNewDocument("[]"));
+        Assert.Equal(28.3465, copy.SetMargins(10, 10, 10, 10).GetSectionByNumber(1).PageSetup.PageMargins.Top, 3);
     }
 
     [Fact]
@@ -132,6 +133,9 @@ public class DocumentModelTests
         h.AddNumberedPrefixesToHeadings();
         Assert.Equal(new[] { "1. A", "2. B", "3. C" }, Enumerable.Range(1, 3).Select(n => h.GetHeadingByNumber(n)));
         Assert.Equal("1.1. A.1", h.GetHeadingByNumber(1, 2));
+        var g = NewDoc();
+        g.AddHeading("x", 2).AddHeading("A").AddHeading("a", 2).AddHeading("b", 2).AddNumberedPrefixesToHeadings();
+        Assert.Equal("1.2. b", g.GetHeadingByNumber(3, 2));
 
         h.DeleteHeadingsWithContent("[1,3]");
         Assert.Equal("2. B", h.GetHeadingByNumber(1));
@@ -202,14 +206,14 @@ public class DocumentModelTests
     public void Headers_footers_links_breaks_and_watermark()
     {
         var h = NewDoc();
-        h.WriteLine("Tekst").AddHeader("Zaglavlje").AddFooter("Podnožje").AddPageNumber(2, "Strana {0} od {1}");
+        h.WriteLine("Tekst").AddHeader("Zaglavlje").AddHeader("Drugo").AddFooter("Podnožje").AddPageNumber(2, "Strana {0} od {1}");
         h.AddHyperlink("Sajt", "https://example.com").AddPageBreak().AddWatermark("NACRT");
 
         var section = h.GetSectionByNumber(1);
         var header = section.HeadersFooters.Single(hf => hf.HeaderFooterType == HeaderFooterType.HeaderDefault);
         var footer = section.HeadersFooters.Single(hf => hf.HeaderFooterType == HeaderFooterType.FooterDefault);
-        Assert.Equal(new[] { "Zaglavlje", "NACRT" }, header.Blocks.Cast<Paragraph>().Select(Text));
-        Assert.Equal(50, ((Paragraph)header.Blocks[1]).Inlines.OfType<Run>().Last().CharacterFormat.Size);
+        Assert.Equal(new[] { "Zaglavlje", "Drugo", "NACRT" }, header.Blocks.Cast<Paragraph>().Select(Text));
+        Assert.Equal(50, ((Paragraph)header.Blocks[2]).Inlines.OfType<Run>().Last().CharacterFormat.Size);
         var pageNumber = (Paragraph)footer.Blocks[1];
         Assert.Equal("Podnožje", Text((Paragraph)footer.Blocks[0]));
         Assert.Equal(HorizontalAlignment.Right, pageNumber.ParagraphFormat.Alignment);
@@ -267,5 +271,7 @@ public class DocumentModelTests
         var styles = clone.GetDocument().Styles;
         Assert.Same(styles["Normal"], styles["Heading 1"].BaseStyle);
         Assert.Same(styles["Heading 1"], Paragraphs(clone).First().ParagraphFormat.Style);
+        clone.AddHeader("Zaglavlje kopije");
+        Assert.Single(clone.GetSectionByNumber(1).HeadersFooters);
     }
 }

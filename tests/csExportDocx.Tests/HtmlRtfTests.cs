@@ -13,8 +13,9 @@ public class HtmlRtfTests
     // The text of some inlines, read through a scratch paragraph.
     static string Text(IEnumerable<Inline> inlines)
     {
-        var paragraph = new Paragraph(new DocumentModel());
-        foreach (var inline in inlines) paragraph.Inlines.Add(inline.Clone(true));
+        var document = new DocumentModel();
+        var paragraph = new Paragraph(document);
+        foreach (var inline in inlines) paragraph.Inlines.Add(document.Import(inline, true));
         return paragraph.Content.ToString().TrimEnd('\r', '\n');
     }
 
