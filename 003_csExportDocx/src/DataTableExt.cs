@@ -53,11 +53,9 @@ namespace csExportDocx
             var ds = new DataSet();
             ds.ReadXml(xmlFile, XmlReadMode.InferTypedSchema);
 
-            var res = new StringBuilder();
-            // The same builder is shared by every table, so each list entry holds the text of all
-            // tables up to and including that one.
             foreach (DataTable dt in ds.Tables)
             {
+                var res = new StringBuilder();
                 // Every header and value is written with a leading tab, so each line begins with
                 // an empty field.
                 for (var i = 0; i < dt.Columns.Count; i++)
@@ -106,8 +104,8 @@ namespace csExportDocx
                     if (VFPDate)
                     {
                         // The check matches the full type name, which reads "System.DateTime". A
-                        // DBNull value in such a column makes the cast throw.
-                        if (tp.ToString().ToLower() == "system.datetime" || tp.ToString().ToLower() == "datetime")
+                        // DBNull value stays the empty text, like other nulls.
+                        if ((tp.ToString().ToLower() == "system.datetime" || tp.ToString().ToLower() == "datetime") && dtData.Rows[j][k] != DBNull.Value)
                         {
                             // The '^' prefix is literal output placed before an ISO-style
                             // timestamp, e.g. ^2022-05-06T10:30:00.
@@ -192,15 +190,16 @@ namespace csExportDocx
 
                     if (VFPDate)
                     {
-                        if (tp.ToString().ToLower() == "system.datetime" || tp.ToString().ToLower() == "datetime")
+                        if ((tp.ToString().ToLower() == "system.datetime" || tp.ToString().ToLower() == "datetime") && dtData.Rows[j][k] != DBNull.Value)
                         {
                             item = ((DateTime)dtData.Rows[j][k]).ToString("^yyyy-MM-ddTHH:mm:ss");
                         }
                     }
 
-                    // Values are neither quoted nor escaped. Commas in values become ';', but line
-                    // breaks and quotes are written unchanged, so such a value can break the CSV
-                    // row structure.
+                    // Commas in values become ';'. A value holding a quote or a line break is
+                    // quoted, with its quotes doubled, so it stays one CSV field.
+                    if (item.IndexOfAny(new[] { '"', '\r', '\n' }) >= 0)
+                        item = "\"" + item.Replace("\"", "\"\"") + "\"";
                     if (k == dtData.Columns.Count - 1)
                         sb.Append(item.Replace(",", ";"));
                     else
@@ -303,9 +302,8 @@ namespace csExportDocx
                         {
                             if (hdr.Equals("int32") || hdr.Equals("int") || hdr.Equals("integer"))
                             {
-                                // int.Parse has no empty-value guard, so a blank integer cell
-                                // throws.
-                                dr[fldName] = int.Parse(rows[i]);
+                                // A blank integer cell is stored as DBNull, as in the date columns.
+                                dr[fldName] = string.IsNullOrWhiteSpace(rows[i]) ? DBNull.Value : (object)int.Parse(rows[i]);
                             }
                             else if (hdr.Equals("decimal") || hdr.Equals("double") || hdr.Equals("number"))
                             {
@@ -315,7 +313,11 @@ namespace csExportDocx
                                 // turned into dots; otherwise dots become commas. Example: "1,5"
                                 // becomes 1.5 in an invariant-style culture.
                                 var dVal = Convert.ToDecimal("3.3");
-                                if (dVal == 3.3M)
+                                if (string.IsNullOrWhiteSpace(tempNumber))
+                                {
+                                    dr[fldName] = DBNull.Value;
+                                }
+                                else if (dVal == 3.3M)
                                 {
                                     dr[fldName] = Convert.ToDecimal(tempNumber.Replace(",", "."));
                                 }

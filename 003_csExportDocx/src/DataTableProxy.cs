@@ -357,11 +357,8 @@ namespace csExportDocx
             if (filePath == null)
                 throw new ArgumentNullException("filePath");
             // Reads into the existing table. Rows are added to whatever it already holds, and if
-            // the table has no columns the schema comes from the file. The file is read through a
-            // DataSet, so a table saved under another name is read as well.
-            var ds = new DataSet();
-            ds.ReadXml(filePath); // Učitavanje XML-a u DataTable.
-            dt.Merge(ds.Tables[0]);
+            // the table has no columns the schema comes from the file.
+            dt.ReadXml(filePath); // Učitavanje XML-a u DataTable.
             return this;
         }
 

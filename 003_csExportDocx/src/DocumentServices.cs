@@ -45,8 +45,7 @@ namespace csExportDocx
             {
                 try
                 {
-                    // An unrecognised type name matches no branch, so that field gets no column at
-                    // all.
+                    // An unrecognised type name gets a string column, as in the fallback below.
                     if (s.datatype.Equals("int32")) dt.Columns.Add(s.field, typeof(System.Int32)).AllowDBNull = true;
                     else if (s.datatype.Equals("boolean")) dt.Columns.Add(s.field, typeof(System.Boolean)).AllowDBNull = true;
                     else if (s.datatype.Equals("datetime")) dt.Columns.Add(s.field, typeof(System.DateTime)).AllowDBNull = true;
@@ -56,6 +55,7 @@ namespace csExportDocx
 
                     // additional web types
                     else if (s.datatype.Equals("date")) dt.Columns.Add(s.field, typeof(System.DateTime)).AllowDBNull = true;
+                    else dt.Columns.Add(s.field, typeof(System.String)).AllowDBNull = true;
                 }
                 catch (Exception)
                 {

@@ -83,7 +83,7 @@ public class DataTableTests
         Assert.Equal("Čaj", loaded.Rows[1]["Šifra artikla"]);
         var unnamed = h.JsonToDataTable(p.AsJson());
         unnamed.SaveAsXml(xml);
-        Assert.Equal("Čaj", new DataTableProxy(h, new DataTable("artikli")).LoadFromXml(xml).AsDataTable().Rows[1]["Šifra artikla"]);
+        Assert.Equal("Čaj", h.CreateDataTable().LoadFromXml(xml).AsDataTable().Rows[1]["Šifra artikla"]);
         File.Delete(csv); File.Delete(xml);
     }
 
@@ -93,11 +93,12 @@ public class DataTableTests
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         var h = NewHelper();
         string path = TempFile(".txt");
-        File.WriteAllText(path, "D1\tamount\tnaziv\r\n6.5.2022.\t1,5\tŠljiva\r\n2022-05-07\t2\tĐak\r\n",
+        File.WriteAllText(path, "D1\tamount\tnaziv\r\n6.5.2022.\t1,5\tŠljiva\r\n2022-05-07\t2\tĐak\r\n2022-05-08\t\tSok\r\n",
             CodePagesEncodingProvider.Instance.GetEncoding(1250));
         var dt = h.CreateDataTable().LoadFromTabDelimited(path, "d1:date,amount:decimal").AsDataTable();
         Assert.Equal(new object[] { new DateOnly(2022, 5, 6), 1.5m, "Šljiva" }, dt.Rows[0].ItemArray);
         Assert.Equal(new object[] { new DateOnly(2022, 5, 7), 2m, "Đak" }, dt.Rows[1].ItemArray);
+        Assert.Equal(new object[] { new DateOnly(2022, 5, 8), DBNull.Value, "Sok" }, dt.Rows[2].ItemArray);
 
         var p = Artikli(h);
         p.SaveAsTabDelimited(p.AsDataTable(), path);
@@ -105,10 +106,11 @@ public class DataTableTests
         Assert.Equal(new[] { "sifra_artikla", "cena" }, back.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         Assert.Equal(new object[] { "Kafa, crna", 1.5m }, back.Rows[0].ItemArray);
 
-        File.WriteAllText(path, "id\tnaziv\taktivan\r\n1\tKafa\ttrue\r\n2\tČaj\t\r\n");
+        File.WriteAllText(path, "id\tnaziv\taktivan\r\n1\tKafa\ttrue\r\n2\tČaj\t\r\n\tSok\tfalse\r\n");
         var typed = h.CreateDataTable().LoadFromTabDelimited(path, "id:int,naziv:string,aktivan:boolean", isUTF8: true).AsDataTable();
         Assert.Equal(new object[] { 1, "Kafa", true }, typed.Rows[0].ItemArray);
         Assert.Equal(new object[] { 2, "Čaj", DBNull.Value }, typed.Rows[1].ItemArray);
+        Assert.Equal(new object[] { DBNull.Value, "Sok", false }, typed.Rows[2].ItemArray);
         File.Delete(path);
     }
 
@@ -154,8 +156,9 @@ public class DataTableTests
         Assert.Equal("Šifra", ds.Tables["stavka"].Rows[0]["sifra"]);
         Assert.NotEqual(typeof(string), ds.Tables["stavka"].Columns["kol"].DataType);
         Assert.Null(DataTableExt.XmlStringToDataSet(""));
-        File.WriteAllText(path, "<a><s><x>1</x></s></a>");
-        Assert.Equal(new[] { "\tx" + Environment.NewLine + "\t1" + Environment.NewLine }, DataTableExt.XmlFileToTabDelimited(path));
+        File.WriteAllText(path, "<a><s><x>1</x></s><t><y>2</y></t></a>");
+        string nl = Environment.NewLine;
+        Assert.Equal(new[] { "\tx" + nl + "\t1" + nl, "\ty" + nl + "\t2" + nl }, DataTableExt.XmlFileToTabDelimited(path));
         File.Delete(path);
 
         var t = new[] { new Stavka("Kafa", 2), new Stavka("Čaj", null) }.ToDataTable("stavke");
@@ -166,9 +169,9 @@ public class DataTableTests
         var dt = new DataTable();
         dt.Columns.Add(" Šifra artikla"); dt.Columns.Add("Cena (din)"); dt.Columns.Add("datum", typeof(DateTime));
         dt.Rows.Add("a\tb", "1,5", new DateTime(2022, 5, 6, 10, 30, 0));
-        string nl = Environment.NewLine;
-        Assert.Equal("Sifra_artikla\tCena__din_\tdatum" + nl + "a\\tb\t1,5\t^2022-05-06T10:30:00", dt.GetTabDelimitedString(true).ToString());
-        Assert.StartsWith("Sifra_artikla,Cena__din_,datum" + nl + "a\tb,1;5,", dt.GetCsvString().ToString());
+        dt.Rows.Add("\"Kafa\"" + nl + "crna", "2", DBNull.Value);
+        Assert.Equal("Sifra_artikla\tCena__din_\tdatum" + nl + "a\\tb\t1,5\t^2022-05-06T10:30:00" + nl + "\"Kafa\"\\r\\ncrna\t2\t", dt.GetTabDelimitedString(true).ToString());
+        Assert.Equal("Sifra_artikla,Cena__din_,datum" + nl + "a\tb,1;5,^2022-05-06T10:30:00" + nl + "\"\"\"Kafa\"\"" + nl + "crna\",2,", dt.GetCsvString(true).ToString());
         Assert.Equal("a_b", DataTableExt.GetValidFieldName(",", "a,b"));
     }
 
@@ -177,7 +180,7 @@ public class DataTableTests
     {
         var h = NewHelper();
         var dt = h.CreateDataTableFromMiniSchema("Amount : Decimal,d:date,n:int32,x:nepoznat").AsDataTable();
-        Assert.Equal(new[] { typeof(decimal), typeof(DateTime), typeof(int) }, dt.Columns.Cast<DataColumn>().Select(c => c.DataType));
+        Assert.Equal(new[] { typeof(decimal), typeof(DateTime), typeof(int), typeof(string) }, dt.Columns.Cast<DataColumn>().Select(c => c.DataType));
         Assert.Equal("amount", dt.Columns[0].ColumnName);
         Assert.Throws<IndexOutOfRangeException>(() => h.CreateDataTableFromMiniSchema("bezTipa"));
 
