@@ -156,8 +156,7 @@ namespace csExportDocx
         public ParagraphStyleProxy FirstLineIndentation(System.Double firstLineIndent)
         {
             ParagraphFormat paragraphFormat = this.paragraphStyle.ParagraphFormat;
-            // The value is negated before it is stored, so a positive argument of 12 becomes -12.
-            paragraphFormat.SpecialIndentation = -1 * firstLineIndent;
+            paragraphFormat.SpecialIndentation = firstLineIndent;
             return this;
         }
         public ParagraphStyleProxy SetSpacingBefore(System.Double spacingBefore)

@@ -162,7 +162,7 @@ public class DocumentModelTests
             (ps.CharacterFormat.FontName, ps.CharacterFormat.Size, ps.CharacterFormat.Bold, ps.CharacterFormat.Italic,
              ps.CharacterFormat.UnderlineStyle, ps.CharacterFormat.FontColor));
         var pf = ps.ParagraphFormat;
-        Assert.Equal((HorizontalAlignment.Justify, 10d, 5d, -12d, 6d, 3d, 1.5, true, true, new Color(255, 255, 0)),
+        Assert.Equal((HorizontalAlignment.Justify, 10d, 5d, 12d, 6d, 3d, 1.5, true, true, new Color(255, 255, 0)),
             (pf.Alignment, pf.LeftIndentation, pf.RightIndentation, pf.SpecialIndentation, pf.SpaceBefore, pf.SpaceAfter,
              pf.LineSpacing, pf.KeepWithNext, pf.PageBreakBefore, pf.BackgroundColor));
         Assert.Same(ps, h.SaveCurrentParagraphStyleAsNewStyle("MOJ").GetParagraphStyle());
