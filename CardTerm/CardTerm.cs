@@ -19,7 +19,7 @@ namespace CardTerm
         private object? instanca;
         private Type? tip;
 
-        #region Propties
+        #region Properties
         public int typeTerm { get; set; } = 0;
         public int uuid { get; set; } = 0;
         public string ipadress { get; set; } = string.Empty;

@@ -62,13 +62,13 @@ namespace CardTerm
                         if (result != null && result.GetType() == typeof(byte[]))
                         {
                             // Proveri da li metoda WhileUslov postoji u instanci
-                            MethodInfo? whileNeceritajmerMethod = tip.GetMethod("WhileUslov");
+                            MethodInfo? whileUslovMethod = tip.GetMethod("WhileUslov");
                             // Optional. When present it decides which "00" responses end the
                             // session and dispose the client.
-                            if (whileNeceritajmerMethod != null)
+                            if (whileUslovMethod != null)
                             {
                                 // Kreiraj Func koja prima string i vraća bool
-                                conditionFunc = (Func<string, bool>)Delegate.CreateDelegate(typeof(Func<string, bool>), instanca, whileNeceritajmerMethod);
+                                conditionFunc = (Func<string, bool>)Delegate.CreateDelegate(typeof(Func<string, bool>), instanca, whileUslovMethod);
                             }
 
                             if (string.IsNullOrEmpty(ipadress.Trim()))

@@ -52,10 +52,8 @@ namespace CardTerm
             telo.Append((char)0x1C);                // Prazan slot
             telo.Append((char)0x03);                // ETX
 
-            string telo1 = telo.ToString();
-
             // Konvertovanje u byte[]
-            byte[] bytes = Encoding.ASCII.GetBytes(telo1);
+            byte[] bytes = Encoding.ASCII.GetBytes(telo.ToString());
 
             // Računanje LRC
             byte lrc = Ingenico.IzracunajLRC(bytes);
@@ -136,10 +134,8 @@ namespace CardTerm
             telo.Append("00");                      // Rezervisano Rezervisano
             telo.Append((char)0x03);                // ETX
 
-            string telo1 = telo.ToString();
-
             // Konvertovanje u byte[]
-            byte[] bytes = Encoding.ASCII.GetBytes(telo1);
+            byte[] bytes = Encoding.ASCII.GetBytes(telo.ToString());
 
             // Računanje LRC
             byte lrc = Ingenico.IzracunajLRC(bytes);

@@ -68,8 +68,7 @@ namespace CardTerm
             // ETX (0x03) closes the frame and is covered by the LRC, matching the receivers' check
             // from after STX through ETX.
             sb.Append((char)3);
-			string s=sb.ToString();
-			byte[] buff = Encoding.ASCII.GetBytes(s);
+			byte[] buff = Encoding.ASCII.GetBytes(sb.ToString());
 			// The LRC covers only the ASCII body through ETX, never the two leading framing bytes.
 			byte lrc = Ingenico.IzracunajLRC(buff);
 			using (var ms = new System.IO.MemoryStream())
@@ -121,19 +120,19 @@ namespace CardTerm
 						// status, amount and reference but has no Receipt.
 						var map = JsonSlip.ParseTlv(fl[23]);
 
-						string hexTc55 = map.TryGetValue("9F26", out var cryptogram) ? cryptogram : "";
-						var cidTcc5 = map.TryGetValue("9F27", out var cidTagValue) ? cidTagValue : "";
-						string cidTypeTcc5 = "";
-						switch (cidTcc5)
+						string cryptogramHex = map.TryGetValue("9F26", out var cryptogram) ? cryptogram : "";
+						var cid = map.TryGetValue("9F27", out var cidTagValue) ? cidTagValue : "";
+						string cidType = "";
+						switch (cid)
 						{
 							case "00":
-								cidTypeTcc5 = "AAC";
+								cidType = "AAC";
 								break;
 							case "40":
-								cidTypeTcc5 = "TC";
+								cidType = "TC";
 								break;
 							case "80":
-								cidTypeTcc5 = "ARQC";
+								cidType = "ARQC";
 								break;
 						}
 
@@ -154,7 +153,7 @@ namespace CardTerm
 							o.Crn,
 							fl[34],fl[28],fl[10],fl[29],
 							map.TryGetValue("9F12", out var appName) ? JsonSlip.HexToAscii(appName) : "",
-                            cidTypeTcc5+"("+cidTcc5+")"+hexTc55,
+                            cidType+"("+cid+")"+cryptogramHex,
 							map.TryGetValue("95", out var tvr) ? tvr : "",
 							map.TryGetValue("9F34", out var cvm) ? cvm : "",
 							fl[7],
@@ -171,14 +170,14 @@ namespace CardTerm
 					o.ErrNumber = response.Substring(0, 2);
 					// The message text starts at character 8; a reply shorter than eight
 					// characters throws here.
-					o.Message = response.Substring(8, response.Length - 8); ;
+					o.Message = response.Substring(8, response.Length - 8);
 					break;
 				case "22":
 				case "23":
 				case "24":
 				case "26":
 					o.ErrNumber = "99";
-					o.Message = response.Substring(8, response.Length - 8); ;
+					o.Message = response.Substring(8, response.Length - 8);
 					break;
 				default:
 					o.ErrNumber = "99";
@@ -198,8 +197,7 @@ namespace CardTerm
 			sb.Append("00");
 			sb.Append("00");
 			sb.Append((char)3);
-			string s=sb.ToString();
-			byte[] buff = Encoding.ASCII.GetBytes(s);
+			byte[] buff = Encoding.ASCII.GetBytes(sb.ToString());
 			byte lrc = Ingenico.IzracunajLRC(buff);
 			using (var ms = new System.IO.MemoryStream())
 			{

@@ -58,8 +58,7 @@ namespace CardTerm
             sb.Append((char)28);
             sb.Append((char)28);
             sb.Append((char)3);
-            string s=sb.ToString();
-            byte[] buff = Encoding.ASCII.GetBytes(s);
+            byte[] buff = Encoding.ASCII.GetBytes(sb.ToString());
             byte lrc = Ingenico.IzracunajLRC(buff);
             using (var ms = new MemoryStream())
             {
@@ -114,21 +113,21 @@ namespace CardTerm
                         // 95      Terminal Verification Result(TVR)
                         // 9F34    Cardholder Verification Method(CVM) Results
 
-                        string hexTc55 = map.TryGetValue("9F26", out var cryptogram) ? cryptogram : "";
+                        string cryptogramHex = map.TryGetValue("9F26", out var cryptogram) ? cryptogram : "";
                         // A CID of 00, 40 or 80 is labelled AAC, TC or ARQC; any other value
                         // leaves the label empty but keeps the raw value.
-                        var cidTcc5 = map.TryGetValue("9F27", out var cidTagValue) ? cidTagValue : "";
-                        string cidTypeTcc5 = "";
-                        switch (cidTcc5)
+                        var cid = map.TryGetValue("9F27", out var cidTagValue) ? cidTagValue : "";
+                        string cidType = "";
+                        switch (cid)
                         {
                             case "00":
-                                cidTypeTcc5 = "AAC";
+                                cidType = "AAC";
                                 break;
                             case "40":
-                                cidTypeTcc5 = "TC";
+                                cidType = "TC";
                                 break;
                             case "80":
-                                cidTypeTcc5 = "ARQC";
+                                cidType = "ARQC";
                                 break;
                         }
                         
@@ -154,7 +153,7 @@ namespace CardTerm
                         fl[10],
                         fl[29],
                         map.TryGetValue("9F12", out var appName) ? JsonSlip.HexToAscii(appName) : "",
-                        cidTypeTcc5 + "(" + cidTcc5 + ")" + hexTc55,
+                        cidType + "(" + cid + ")" + cryptogramHex,
                         map.TryGetValue("95", out var tvr) ? tvr : "",
                         map.TryGetValue("9F34", out var cvm) ? cvm : "",
                         fl[7],
@@ -194,8 +193,7 @@ namespace CardTerm
             sb.Append("00");
             sb.Append("00");
             sb.Append((char)3);
-            string s=sb.ToString();
-            byte[] buff = Encoding.ASCII.GetBytes(s);
+            byte[] buff = Encoding.ASCII.GetBytes(sb.ToString());
             byte lrc = Ingenico.IzracunajLRC(buff);
             using (var ms = new MemoryStream())
             {

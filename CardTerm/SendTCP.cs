@@ -176,9 +176,9 @@ namespace CardTerm
                 // builders checksum.
                 for (int i = start + 1; i <= etx; i++)
                     lrcCalculated ^= receiveBuffer[i];
-                var aaa=Encoding.ASCII.GetString(fullMessage);
+                var messageText=Encoding.ASCII.GetString(fullMessage);
 
-                if (Log) File.AppendAllText(LogFile, $"{DateTime.Now} < {BitConverter.ToString(fullMessage)} LRC: {lrcReceived:X2}, Calc: {lrcCalculated:X2} --- {aaa}\n");
+                if (Log) File.AppendAllText(LogFile, $"{DateTime.Now} < {BitConverter.ToString(fullMessage)} LRC: {lrcReceived:X2}, Calc: {lrcCalculated:X2} --- {messageText}\n");
                 if (lrcCalculated == lrcReceived)
                 {
                     SendACK();

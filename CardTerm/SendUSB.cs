@@ -45,9 +45,9 @@ namespace CardTerm
                 {
                     // Options is "databits,parity,stopbits", e.g. "8,n,1"; a string with fewer
                     // than three parts throws and is reported as code 99.
-                    string[] temp = Options.ToLower().Split(',');
-                    databits = int.Parse(temp[0]);
-                    switch (temp[1])
+                    string[] parts = Options.ToLower().Split(',');
+                    databits = int.Parse(parts[0]);
+                    switch (parts[1])
                     {
                         case "n":
                             parity = Parity.None; break;
@@ -60,7 +60,7 @@ namespace CardTerm
                         case "s":
                             parity = Parity.Space; break;
                     }
-                    switch (temp[2])
+                    switch (parts[2])
                     {
                         case "1":
                             stop = StopBits.One; break;
@@ -137,10 +137,10 @@ namespace CardTerm
                     }
                 }
                 // The byte after ETX is the LRC and is not part of the message.
-                int tmp = _port.ReadByte();
-                if (tmp == -1)
+                int lrcByte = _port.ReadByte();
+                if (lrcByte == -1)
                     return;
-                byte buf = (byte)tmp;
+                byte lrcReceived = (byte)lrcByte;
                 byte lrc = 0;
                 // Calculate LRC, from the byte after STX to ETX inclusive
                 for (int i = 1; i < message.Count; i++)
@@ -148,9 +148,9 @@ namespace CardTerm
                     lrc ^= message[i];
                 }
 
-                if (Log) System.IO.File.AppendAllText(LogFile, $"{DateTime.Now} < RX: {BitConverter.ToString(message.ToArray())} | LRC: {buf:X2}, Computed: {lrc:X2} --- {System.Text.Encoding.ASCII.GetString(message.ToArray(), 0, message.Count)}\n");
+                if (Log) System.IO.File.AppendAllText(LogFile, $"{DateTime.Now} < RX: {BitConverter.ToString(message.ToArray())} | LRC: {lrcReceived:X2}, Computed: {lrc:X2} --- {System.Text.Encoding.ASCII.GetString(message.ToArray(), 0, message.Count)}\n");
                 // Validate LRC
-                if (lrc != buf)
+                if (lrc != lrcReceived)
                 {
                     // Send NAK to request retransmission
                     serialPort?.Write(new byte[] { NAK }, 0, 1);
@@ -158,7 +158,7 @@ namespace CardTerm
                     acktry++;
                     if (acktry > 2)
                     {
-                        OnMessageCallback?.Invoke(new Odgovor() { Message = $"Neispravan LRC (primljen: {buf:X2}, očekivan: {lrc:X2})", ErrNumber = "98" });
+                        OnMessageCallback?.Invoke(new Odgovor() { Message = $"Neispravan LRC (primljen: {lrcReceived:X2}, očekivan: {lrc:X2})", ErrNumber = "98" });
                     }
                     return;
                 }

@@ -96,13 +96,10 @@ namespace CardTerm
         /// Maps the komanda code to a request type. Codes 11, 12, 15 and any unknown value fall
         /// back to a sale.
         /// </summary>
-        private BaseRequestCs createRequest(int tnx, long iznos, long dodiznos, uint valuta, long crid)
+        private BaseRequestCs createRequest(int tnx, long amount, long cashback, uint currency, long crid)
         {
             BaseRequestCs zahtev;
-            long amount = iznos;
-            long cashback = dodiznos;
             long timestamp = DateTime.Now.Ticks;
-            uint currency = valuta;
 
             switch (tnx)
             {

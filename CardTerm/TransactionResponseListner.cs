@@ -100,7 +100,7 @@ internal class TransactionResponseListner : psecrlibrary.ResponseCallbackCs
     public override void onInternalError(int resultType, string message)
     {
         _rezultat.Message = message;
-        _rezultat.ErrNumber = resultType.ToString(); ;
+        _rezultat.ErrNumber = resultType.ToString();
         txnDone = true;
     }
 
