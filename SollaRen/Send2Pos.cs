@@ -101,15 +101,12 @@ namespace SollaRen
         /// Maps the numeric command to a request type; unlisted codes, including 11, 12 and 15,
         /// fall back to a sale.
         /// </summary>
-        private BaseRequestCs createRequest(int tnx, long iznos, long dodiznos, uint valuta, long crid)
+        private BaseRequestCs createRequest(int tnx, long amount, long cashback, uint currency, long crid)
         {
             BaseRequestCs request;
 
-            long amount = iznos;
-            long cashback = dodiznos;
             // DateTime.Now.Ticks is passed as the time argument of the requests that take one.
             long now = DateTime.Now.Ticks;
-            uint currency = valuta;
 
             switch (tnx)
             {
@@ -128,7 +125,7 @@ namespace SollaRen
                         request = new VoidRequestCs(
                                 crid,
                                 1,
-                                (string)null,
+                                null,
                                 amount);
                     }
                     else
@@ -136,7 +133,7 @@ namespace SollaRen
                         request = new VoidRequestCs(
                                 crid,
                                 1,
-                                (string)null);
+                                null);
                     }
                     break;
 
@@ -278,7 +275,7 @@ namespace SollaRen
             {
                 // Tag bytes are turned into a hex string and parsed as one base-16 number, so
                 // bytes 01 2C give "300"; an absent tag gives "" and lands in the catch.
-                _rezultat.Status = (Convert.ToInt32(tagDataToStr(response, 40964), 16).ToString());
+                _rezultat.Status = Convert.ToInt32(tagDataToStr(response, 40964), 16).ToString();
             }
             catch (Exception x)
             {
@@ -304,7 +301,7 @@ namespace SollaRen
             {
                 // Convert.ToInt32 with base 16 accepts at most eight hex digits, so the amount tag
                 // may hold no more than four bytes.
-                _rezultat.Amount = (Convert.ToInt32(tagDataToStr(response, 40962), 16).ToString());
+                _rezultat.Amount = Convert.ToInt32(tagDataToStr(response, 40962), 16).ToString();
             }
             catch (Exception x)
             {
@@ -315,7 +312,7 @@ namespace SollaRen
             {
                 // ToInt64 allows up to eight bytes; a top bit set yields a negative decimal
                 // string.
-                _rezultat.Crn = (Convert.ToInt64(tagDataToStr(response, 40961), 16).ToString());
+                _rezultat.Crn = Convert.ToInt64(tagDataToStr(response, 40961), 16).ToString();
             }
             catch (Exception x)
             {
