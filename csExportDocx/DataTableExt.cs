@@ -13,8 +13,7 @@ namespace csExportDocx
         public static DataSet XmlFileToDataSet(string xmlFile, string encoding = "UTF8")
         {
             string str = xmlFile.FileToStr(encoding);
-            DataSet xx = XmlStringToDataSet(str);
-            return xx;
+            return XmlStringToDataSet(str);
         }
 
         public static Dictionary<string, object> ToDictionary(this DataTable dt)
@@ -26,8 +25,6 @@ namespace csExportDocx
 
         public static DataSet XmlStringToDataSet(string xml)
         {
-            DataSet result = null;
-
             if (string.IsNullOrEmpty(xml))
                 return null;
 
@@ -41,7 +38,7 @@ namespace csExportDocx
                 DataSet ds = new DataSet();
                 // InferTypedSchema infers a column type from the data, so columns can come back
                 // typed rather than as plain strings.
-                XmlReadMode result3 = ds.ReadXml(stream, XmlReadMode.InferTypedSchema);
+                ds.ReadXml(stream, XmlReadMode.InferTypedSchema);
                 return ds;
             }
         }
@@ -83,7 +80,7 @@ namespace csExportDocx
             //header
             for (int i = 0; i < dtData.Columns.Count; i++)
             {
-                string header = dtData.Columns[i].ColumnName.ToString();
+                string header = dtData.Columns[i].ColumnName;
                 header = GetValidFieldName(tab, header);
                 if (i == dtData.Columns.Count - 1)
                     sb.Append(header);
@@ -168,7 +165,7 @@ namespace csExportDocx
             //header
             for (int i = 0; i < dtData.Columns.Count; i++)
             {
-                string header = dtData.Columns[i].ColumnName.ToString();
+                string header = dtData.Columns[i].ColumnName;
                 header = GetValidFieldName(",", header);
 
                 if (i == dtData.Columns.Count - 1)

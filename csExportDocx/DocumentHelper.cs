@@ -398,9 +398,9 @@ public class DocumentHelper
         List<Paragraph> paragraphs = new List<Paragraph>();
         // Only top-level paragraphs of each section are counted here. A heading inside a table is
         // not counted, so numbering can differ from GetHeadingByNumber.
-        foreach (Section sectionz in documentModel.Sections)
+        foreach (Section section in documentModel.Sections)
         {
-            foreach (Block block in sectionz.Blocks)
+            foreach (Block block in section.Blocks)
             {
                 if (block is Paragraph paragraph)
                 {
@@ -507,9 +507,9 @@ public class DocumentHelper
 
         // Sakupi sve paragrafe u dokumentu
         List<Paragraph> paragraphs = new List<Paragraph>();
-        foreach (Section sectionz in documentModel.Sections)
+        foreach (Section section in documentModel.Sections)
         {
-            foreach (Block block in sectionz.Blocks)
+            foreach (Block block in section.Blocks)
             {
                 if (block is Paragraph paragraph)
                 {
@@ -780,20 +780,20 @@ public class DocumentHelper
 
                     // Import brings the styles a block uses into the new document; without it the
                     // block would still belong to the source model.
-                    var cloned = (Block)newDocument.Import(block, true);
+                    var cloned = newDocument.Import(block, true);
                     newDocument.Sections[0].Blocks.Add(cloned);
                 }
             }
         }
         // The Title style is set to size 16 and list numbering is cleared from the ListNumber and
         // ListContinue styles in the new document.
-        var ts = (ParagraphStyle)newDocument.Styles.GetOrAdd(StyleTemplateType.Title);
-        ts.CharacterFormat.Size = 16;
-        var masterIndex = (ParagraphStyle)newDocument.Styles.GetOrAdd(StyleTemplateType.ListNumber);
-        var masterIndex2 = (ParagraphStyle)documentModel.Styles.GetOrAdd(StyleTemplateType.ListNumber);
-        masterIndex.ListFormat.ClearFormatting();
-        var indeksiSvi = (ParagraphStyle)newDocument.Styles.GetOrAdd(StyleTemplateType.ListContinue);
-        indeksiSvi.ListFormat.ClearFormatting();
+        var titleStyle = (ParagraphStyle)newDocument.Styles.GetOrAdd(StyleTemplateType.Title);
+        titleStyle.CharacterFormat.Size = 16;
+        var listNumberStyle = (ParagraphStyle)newDocument.Styles.GetOrAdd(StyleTemplateType.ListNumber);
+        documentModel.Styles.GetOrAdd(StyleTemplateType.ListNumber);
+        listNumberStyle.ListFormat.ClearFormatting();
+        var listContinueStyle = (ParagraphStyle)newDocument.Styles.GetOrAdd(StyleTemplateType.ListContinue);
+        listContinueStyle.ListFormat.ClearFormatting();
         // The result is a new helper; this helper and its document are not changed by the copy.
         return new DocumentHelper(newDocument);
 
@@ -967,16 +967,16 @@ public class DocumentHelper
         }
 
         // Dodaje kopiju tabele
-        var table2 = table.Clone(true);
-        documentModel.Sections[documentModel.Sections.Count - 1].Blocks.Add(table2);
+        var tableCopy = table.Clone(true);
+        documentModel.Sections[documentModel.Sections.Count - 1].Blocks.Add(tableCopy);
 
         // alignment is cast without a check, and 0 is the first HorizontalAlignment value.
         var align = (HorizontalAlignment)alignment;
 
 
-        table2.TableFormat.Alignment = align;
+        tableCopy.TableFormat.Alignment = align;
 
-        return new DocumentTableProxy(this, table2);
+        return new DocumentTableProxy(this, tableCopy);
     }
 
     /// <summary>
@@ -1098,8 +1098,6 @@ public class DocumentHelper
             styleName = GetCurrentStyle().Name;
         }
 
-        var currSect = activeSection;
-
         var loadOptions = new HtmlLoadOptions();
         loadOptions.HtmlType = HtmlType.Html;
 
@@ -1119,11 +1117,11 @@ public class DocumentHelper
 
             foreach (var htmlSection in htmlDocument.Sections)
             {
-                foreach (var htmlContentz in htmlSection.Blocks)
+                foreach (var htmlBlock in htmlSection.Blocks)
                 {
                     // Import deep-copies each block, together with its styles, into this document
                     // before it is added.
-                    var importedContent = documentModel.Import(htmlContentz, true);
+                    var importedContent = documentModel.Import(htmlBlock, true);
 
                     // Blocks go to the active section, unlike most writing methods, which use the
                     // last section.
@@ -1174,25 +1172,25 @@ public class DocumentHelper
                                 {
 
                                     // Create a code paragraph style
-                                    var ps1 = (ParagraphStyle)GemBox.Document.Style.CreateStyle(StyleTemplateType.Normal, documentModel);
-                                    ps1.Name = "Code";
-                                    documentModel.Styles.Add(ps1);
+                                    var codeStyle = (ParagraphStyle)GemBox.Document.Style.CreateStyle(StyleTemplateType.Normal, documentModel);
+                                    codeStyle.Name = "Code";
+                                    documentModel.Styles.Add(codeStyle);
 
-                                    ps1.ParagraphFormat.LeftIndentation = 0;
-                                    ps1.ParagraphFormat.RightIndentation = 0;
-                                    ps1.ParagraphFormat.SpaceBefore = 6;
-                                    ps1.ParagraphFormat.SpaceAfter = 12;
-                                    ps1.ParagraphFormat.LineSpacing = 1;
-                                    ps1.ParagraphFormat.LineSpacingRule = LineSpacingRule.Multiple;
-                                    ps1.ParagraphFormat.NoSpaceBetweenParagraphsOfSameStyle = true;
-                                    ps1.CharacterFormat.Bold = false;
-                                    ps1.CharacterFormat.Italic = false;
-                                    ps1.CharacterFormat.UnderlineStyle = UnderlineType.None;
-                                    ps1.CharacterFormat.FontColor = Color.Black;
-                                    ps1.CharacterFormat.HighlightColor = Color.Empty;
-                                    ps1.CharacterFormat.FontName = "Consolas";
-                                    ps1.CharacterFormat.Size = 10;
-                                    para.ParagraphFormat.Style = ps1;
+                                    codeStyle.ParagraphFormat.LeftIndentation = 0;
+                                    codeStyle.ParagraphFormat.RightIndentation = 0;
+                                    codeStyle.ParagraphFormat.SpaceBefore = 6;
+                                    codeStyle.ParagraphFormat.SpaceAfter = 12;
+                                    codeStyle.ParagraphFormat.LineSpacing = 1;
+                                    codeStyle.ParagraphFormat.LineSpacingRule = LineSpacingRule.Multiple;
+                                    codeStyle.ParagraphFormat.NoSpaceBetweenParagraphsOfSameStyle = true;
+                                    codeStyle.CharacterFormat.Bold = false;
+                                    codeStyle.CharacterFormat.Italic = false;
+                                    codeStyle.CharacterFormat.UnderlineStyle = UnderlineType.None;
+                                    codeStyle.CharacterFormat.FontColor = Color.Black;
+                                    codeStyle.CharacterFormat.HighlightColor = Color.Empty;
+                                    codeStyle.CharacterFormat.FontName = "Consolas";
+                                    codeStyle.CharacterFormat.Size = 10;
+                                    para.ParagraphFormat.Style = codeStyle;
                                 }
 
 
@@ -1364,7 +1362,6 @@ public class DocumentHelper
             if (string.IsNullOrWhiteSpace(line))
             {
                 var old = documentModel.Sections.Last().Blocks.OfType<Paragraph>().LastOrDefault();
-                var oldStyle = old?.ParagraphFormat.Style;
 
                 // An empty paragraph is added only when the last paragraph has text, so several
                 // blank lines in a row give a single break.
@@ -1378,7 +1375,6 @@ public class DocumentHelper
                 if (forceNewParagraph)
                 {
                     var old = documentModel.Sections.Last().Blocks.OfType<Paragraph>().LastOrDefault();
-                    var oldStyle = old?.ParagraphFormat.Style;
 
                     if (old == null || !string.IsNullOrWhiteSpace(old.Content.ToString())) WriteLine();
                 }
@@ -1392,11 +1388,6 @@ public class DocumentHelper
     private List<Run> ParseMarkdown(string text, DocumentModel documentModel)
     {
         var styledRuns = new List<Run>();
-        var buffer = new StringBuilder();
-        bool isBold = false, isItalic = false;
-        bool isUnderline = false, isStrikethrough = false;
-        bool isRed = false, isYellowHighlight = false;
-        bool isCode = false;
 
         // Poništenje svih neželjenih karaktera prilikom prenosa iz SQL tabele kao i pri otvaranju dokumenta
         text = text.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
@@ -1785,10 +1776,10 @@ public class DocumentHelper
 
         table.TableFormat.Style = tableStyle;
         table.TableFormat.PreferredWidth = new GemBox.Document.Tables.TableWidth(tableWidthPercentage, GemBox.Document.Tables.TableWidthUnit.Percentage);
-        var tableStyleProxy = new DocumentTableProxy(this, table);
+        var proxy = new DocumentTableProxy(this, table);
         // The table is returned without being added to the document.
-        tableStyleProxy.UpdateTableStyleOptions(false, "FirstRow, FirstColumn, BandedRows, LastRow, LastColumn, BandedColumns");
-        return tableStyleProxy;
+        proxy.UpdateTableStyleOptions(false, "FirstRow, FirstColumn, BandedRows, LastRow, LastColumn, BandedColumns");
+        return proxy;
     }
 
     public DocumentTableProxy CreateTableWithRowsAndColumns(int rowCount, int columnCount, int tableWidthPercentage = 100)
@@ -2268,7 +2259,7 @@ public class DocumentHelper
     {
         if (documentModel == null) throw new InvalidOperationException("Dokument model nije inicijalizovan.");
         // U trenutnoj sekciji se segmentu dokumenta postavlja orijentacija.
-        activeSection.PageSetup.Orientation = (Orientation)(int)orientation;
+        activeSection.PageSetup.Orientation = (Orientation)orientation;
         return this;
     }
 
@@ -2610,8 +2601,7 @@ public class DocumentHelper
 
         // The clone gets its own helper, whose active section is the clone's last section.
         var clonedModel = documentModel.Clone(cloneDescendants);
-        var patternDocument = new DocumentHelper(clonedModel);
-        return patternDocument;
+        return new DocumentHelper(clonedModel);
     }
 
 
@@ -2644,7 +2634,7 @@ public class DocumentHelper
         }
 
         // The result is a JSON array of strings, empty ("[]") when no marker is found.
-        return (JsonConvert.SerializeObject(markerList));
+        return JsonConvert.SerializeObject(markerList);
     }
 
 

@@ -13,9 +13,6 @@ using Section = GemBox.Document.Section;
 using Paragraph = GemBox.Document.Paragraph;
 using Color = GemBox.Document.Color;
 using Size = GemBox.Document.Size;
-using DocumentSection = GemBox.Document.Section;
-using DocumentTable = GemBox.Document.Tables.Table;
-using DocumentParagraph = GemBox.Document.Paragraph;
 
 
 namespace csExportDocx;
@@ -1279,7 +1276,7 @@ public class DocumentTableProxy
         // The border style name is parsed without regard to case, and an unknown name throws.
         var style = (BorderStyle)Enum.Parse(typeof(BorderStyle), borderStyle, true);
         ColorConverter colorConverter = new ColorConverter();
-        var color1 = (System.Drawing.Color)(colorConverter.ConvertFromString(borderColor));
+        var color1 = (System.Drawing.Color)colorConverter.ConvertFromString(borderColor);
         var color = new Color(color1.R, color1.G, color1.B);
 
         foreach (var row in table.Rows)
@@ -1497,7 +1494,7 @@ public class DocumentTableProxy
 
                     script.AppendLine($"oDocTable.SetCellAsString({rowIdx}, {cellIdx}, '{cellContent}')");
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Ignore exceptions
                 }
@@ -1510,9 +1507,7 @@ public class DocumentTableProxy
         script.AppendLine($"oDocTable.UpdateTableStyleOptions(.T., 'FirstRow')");
 
         script.AppendLine($"oDocTable = oHelper.AddTableToNewParagraph(oDocTable.GetTable(), ' ')");
-        var script1 = script.ToString();
-
-        return script1;
+        return script.ToString();
     }
 
     public DocumentTableProxy SetTableAlignment(int alignment = (int)HorizontalAlignment.Left)

@@ -1,6 +1,5 @@
 using System;
 using GemBox.Document;
-using text = GemBox.Document.Inline;
 
 namespace csExportDocx
 {
@@ -50,8 +49,7 @@ namespace csExportDocx
                 document.Styles.Add(paragraphStyle);
             }
 
-            var paragraphHelper = new ParagraphStyleProxy(helper, paragraphStyle);
-            return paragraphHelper;
+            return new ParagraphStyleProxy(helper, paragraphStyle);
         }
 
         public DocumentHelper GetDocumentHelper() => this.helper;
