@@ -217,14 +217,14 @@ namespace csExportDocx
             {
                 // "id:int,name:string,d1:date,d2:datetime,d3:int,d4:decimal"
 
-                var reparts = csvShema.Split(',');
+                var entries = csvShema.Split(',');
                 // Each schema entry must have the form name:type. An entry without ':' makes x[1]
                 // throw IndexOutOfRangeException once the list is materialised. Names and types
                 // are lower-cased and trimmed here, so later lookups compare lower-case text.
-                var frlist = reparts?.Select(x => x.Split(':'))?.Select(x => new TFieldType() { field = x[0].ToLower().Trim(), datatype = x[1].ToLower().Trim() });
-                if (frlist != null)
+                var fieldTypes = entries?.Select(x => x.Split(':'))?.Select(x => new TFieldType() { field = x[0].ToLower().Trim(), datatype = x[1].ToLower().Trim() });
+                if (fieldTypes != null)
                 {
-                    tfList = frlist.ToList();
+                    tfList = fieldTypes.ToList();
                 }
             }
 

@@ -105,8 +105,8 @@ namespace csExportDocx
             var converter = new ColorConverter();
             // ConvertFromString also accepts named colors such as "Red"; the alpha channel is
             // dropped below, so "#80FF0000" yields pure red (255, 0, 0).
-            var color1 = (System.Drawing.Color)converter.ConvertFromString(hexColor);
-            return new GemBox.Document.Color(color1.R, color1.G, color1.B);
+            var convertedColor = (System.Drawing.Color)converter.ConvertFromString(hexColor);
+            return new GemBox.Document.Color(convertedColor.R, convertedColor.G, convertedColor.B);
          }
 
     }

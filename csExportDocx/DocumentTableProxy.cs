@@ -850,11 +850,11 @@ public class DocumentTableProxy
 
         paragraph.ParagraphFormat.Alignment = (HorizontalAlignment)alignment;
 
-        ColorConverter color = new ColorConverter();
+        ColorConverter colorConverter = new ColorConverter();
         // ColorConverter accepts forms such as "#RRGGBB" or a known colour name. Only R, G and B
         // are copied, so any alpha is dropped.
-        var color1 = (System.Drawing.Color)color.ConvertFromString(backgroundColor);
-        cell.CellFormat.BackgroundColor = new GemBox.Document.Color(color1.R, color1.G, color1.B);
+        var convertedColor = (System.Drawing.Color)colorConverter.ConvertFromString(backgroundColor);
+        cell.CellFormat.BackgroundColor = new GemBox.Document.Color(convertedColor.R, convertedColor.G, convertedColor.B);
 
         if (!cell.Blocks.Contains(paragraph))
         {
@@ -901,19 +901,19 @@ public class DocumentTableProxy
             if (!string.IsNullOrEmpty(backgroundColor))
             {
                 ColorConverter colorConverter = new ColorConverter();
-                var color1 = (System.Drawing.Color)colorConverter.ConvertFromString(backgroundColor);
-                cell.CellFormat.BackgroundColor = new GemBox.Document.Color(color1.R, color1.G, color1.B);
+                var convertedColor = (System.Drawing.Color)colorConverter.ConvertFromString(backgroundColor);
+                cell.CellFormat.BackgroundColor = new GemBox.Document.Color(convertedColor.R, convertedColor.G, convertedColor.B);
             }
 
             if (!string.IsNullOrEmpty(fontColor))
             {
                 ColorConverter colorConverter = new ColorConverter();
-                var color1 = (System.Drawing.Color)colorConverter.ConvertFromString(fontColor);
+                var convertedColor = (System.Drawing.Color)colorConverter.ConvertFromString(fontColor);
                 // The font colour reaches only runs that already exist; text added later does not
                 // get it.
                 foreach (var run in paragraph.Inlines.OfType<Run>())
                 {
-                    run.CharacterFormat.FontColor = new GemBox.Document.Color(color1.R, color1.G, color1.B);
+                    run.CharacterFormat.FontColor = new GemBox.Document.Color(convertedColor.R, convertedColor.G, convertedColor.B);
                 }
             }
 
@@ -1276,8 +1276,8 @@ public class DocumentTableProxy
         // The border style name is parsed without regard to case, and an unknown name throws.
         var style = (BorderStyle)Enum.Parse(typeof(BorderStyle), borderStyle, true);
         ColorConverter colorConverter = new ColorConverter();
-        var color1 = (System.Drawing.Color)colorConverter.ConvertFromString(borderColor);
-        var color = new Color(color1.R, color1.G, color1.B);
+        var convertedColor = (System.Drawing.Color)colorConverter.ConvertFromString(borderColor);
+        var color = new Color(convertedColor.R, convertedColor.G, convertedColor.B);
 
         foreach (var row in table.Rows)
         {
@@ -1357,8 +1357,8 @@ public class DocumentTableProxy
 
         var cell = table.Rows[rowIndex].Cells[cellIndex];
         ColorConverter colorConverter = new ColorConverter();
-        var color1 = (System.Drawing.Color)colorConverter.ConvertFromString(backgroundColor);
-        cell.CellFormat.BackgroundColor = new GemBox.Document.Color(color1.R, color1.G, color1.B);
+        var convertedColor = (System.Drawing.Color)colorConverter.ConvertFromString(backgroundColor);
+        cell.CellFormat.BackgroundColor = new GemBox.Document.Color(convertedColor.R, convertedColor.G, convertedColor.B);
 
         return this;
     }
